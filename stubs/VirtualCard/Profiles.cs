@@ -1,0 +1,148 @@
+// Stand-in for the smart card: the cards it can be (see VirtualCard.cs).
+//
+// ATRs: the historical bytes (their number is the low nibble of T0; they end one byte before the
+// check byte) read: H0 category (80 TCOS card, 81 health-professional card), H2 manufacturer,
+// H3 chip, H4 and H5 the TCOS version or the health card's generation. TCOS 4 uses the short ATR
+// 3B 10 96 and reports its version in the card info.
+
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace VirtualCard
+{
+    public static class Profiles
+    {
+        public static readonly string[] Names = { "HBA", "HBA-transport", "SMCB", "TCOS2", "TCOS3", "TCOS4", "ISO" };
+
+        /// <summary>
+        /// The TripleDES key 01 of the TCOS cards.
+        /// </summary>
+        public static readonly byte[] DESKey = Hex("0123456789ABCDEFFEDCBA98765432100123456789ABCDEF");
+
+        public static byte[] Hex(string s)
+        {
+            s = s.Replace(" ", "");
+            return Enumerable.Range(0, s.Length / 2).Select(i => Convert.ToByte(s.Substring(2 * i, 2), 16)).ToArray();
+        }
+
+        private static byte[] ATR(params byte[] historical)
+        {
+            byte[] head = { 0x3B, (byte)(0x80 | historical.Length), 0x01 };
+            byte[] atr = head.Concat(historical).Concat(new byte[1]).ToArray();
+            for (int i = 1; i < atr.Length - 1; i++) atr[atr.Length - 1] ^= atr[i];
+            return atr;
+        }
+
+        private static byte[] Fcp(params byte[][] items)
+        {
+            return new TLV(0x62, items.SelectMany(i => i).ToArray()).Encode();
+        }
+
+        private static byte[] T(int tag, params byte[] value) { return new TLV(tag, value).Encode(); }
+
+        private static byte[] Id(ushort fid) { return new[] { (byte)(fid >> 8), (byte)fid }; }
+
+        public static CardFile DF(ushort fid, string aid)
+        {
+            return Card.FromFCP(Fcp(T(0x82, 0x38), T(0x83, Id(fid)), aid == null ? new byte[0] : T(0x84, Hex(aid))));
+        }
+
+        public static CardFile EF(ushort fid, byte[] content)
+        {
+            CardFile f = Card.FromFCP(Fcp(T(0x80, Id((ushort)content.Length)), T(0x82, 0x01), T(0x83, Id(fid)), T(0x88)));
+            f.Content = content;
+            return f;
+        }
+
+        public static CardFile RecordEF(ushort fid, int recordLength, int maxRecords, params byte[][] records)
+        {
+            CardFile f = Card.FromFCP(Fcp(T(0x80, Id((ushort)(recordLength * maxRecords))), T(0x82, 0x04, 0x41, 0x00, (byte)recordLength, (byte)maxRecords), T(0x83, Id(fid)), T(0x88)));
+            f.Records.AddRange(records);
+            return f;
+        }
+
+        private static byte[] DirEntry(string aid, string label)
+        {
+            return T(0x61, T(0x4F, Hex(aid)).Concat(T(0x50, Encoding.ASCII.GetBytes(label))).ToArray());
+        }
+
+        private static Pin Pin(byte number, string value, string puk)
+        {
+            return new Pin() { Number = number, Value = value, Puk = puk };
+        }
+
+        /// <summary>
+        /// A health-professional card: card number in EF.GDO, PIN 01 with PUK in the MF, and a
+        /// second PIN (reference 81) with its PUK in the DF of the second application.
+        /// </summary>
+        private static Card HealthCard(string cardNumber, string secondAid)
+        {
+            Card c = new Card() { ATR = ATR(0x81, 0x00, 0x05, 0xFF, 0x03, 0x00, 0x00, 0x00) };
+            c.MF = DF(0x3F00, null);
+            c.MF.Add(EF(0x2F01, T(0xD3, Encoding.ASCII.GetBytes("TSYSITCOSFC20100"))));
+            c.MF.Add(EF(0x2F02, T(0x5A, Hex(cardNumber))));
+            c.MF.Pins.Add(Pin(0x01, "123456", "12345678"));
+            CardFile second = c.MF.Add(DF(0x0300, secondAid));
+            second.Pins.Add(Pin(0x01, "654321", "87654321"));
+            return c;
+        }
+
+        /// <summary>
+        /// A TCOS card: EF.DIR with the application labels, EF.GDO, a global PIN, the TripleDES
+        /// key 01, an RSA key 02 whose public key is in EF 4531 of the NKS application, and
+        /// EF.KEYD (0013) describing the keys.
+        /// </summary>
+        private static Card TcosCard(byte[] atr, byte[] versionInfo, string label)
+        {
+            Card c = new Card() { ATR = atr, VersionInfo = versionInfo };
+            c.MF = DF(0x3F00, null);
+            c.MF.Add(RecordEF(0x2F00, 64, 8, DirEntry("D2760000030102", label)));
+            c.MF.Add(EF(0x2F02, T(0x5A, Hex("89490100001234567890"))));
+            c.MF.Pins.Add(Pin(0x00, "123456", "12345678"));
+            CardFile nks = c.MF.Add(DF(0x4000, "D2760000030102"));
+            nks.Pins.Add(Pin(0x01, "234567", "23456789"));
+
+            c.Keys[0x01] = new CardKey() { ID = 0x01, Name = "DES3", DES = DESKey };
+            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024))
+            {
+                c.Keys[0x02] = new CardKey() { ID = 0x02, Name = "RSA", IsRSA = true, RSA = rsa.ExportParameters(true) };
+            }
+            RSAParameters pub = c.Keys[0x02].RSA;
+            nks.Add(EF(0x4531, new TLV(0x7F49, T(0x81, pub.Modulus).Concat(T(0x82, pub.Exponent)).ToArray()).Encode()));
+            CardFile keyd = c.MF.Add(RecordEF(0x0013, 128, 16));
+            keyd.RecordSource = c.KeyDescriptions;
+            return c;
+        }
+
+        public static Card Create(string name)
+        {
+            Card c;
+            switch (name)
+            {
+                case "HBA":
+                    return HealthCard("80276001081234567890", "D27600006601");
+                case "HBA-transport":
+                    c = HealthCard("80276001081234567890", "D27600006601");
+                    c.MF.Pins[0].Transport = true;
+                    c.MF.Pins[0].TransportValue = "000000";
+                    return c;
+                case "SMCB":
+                    return HealthCard("80276001731234567890", "D27600014607");
+                case "TCOS2":
+                    return TcosCard(ATR(0x80, 0x00, 0x05, 0x60, 0x02, 0x00, 0x00, 0x00), null, "NKS V2.2");
+                case "TCOS3":
+                    return TcosCard(ATR(0x80, 0x00, 0x05, 0x6D, 0x03, 0x01, 0x00, 0x00), Hex("056D0000000000000303010000"), "NKS V3.0");
+                case "TCOS4":
+                    return TcosCard(new byte[] { 0x3B, 0x10, 0x96 }, Hex("05FF0000000000000C03040000"), "TCKEY V1.1");
+                default:
+                    // A plain ISO card: no TCOS commands (CLA 80 unknown), one data file.
+                    c = new Card() { ATR = new byte[] { 0x3B, 0x02, 0x14, 0x50 }, Proprietary = false };
+                    c.MF = DF(0x3F00, null);
+                    c.MF.Add(EF(0x0101, Encoding.ASCII.GetBytes("ISO 7816 card")));
+                    return c;
+            }
+        }
+    }
+}
