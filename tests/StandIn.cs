@@ -62,5 +62,8 @@ namespace Tests
     }
 
     public class HBACard : StandIn { public HBACard() : base("HBA") { } }
+    public class TCOS2Card : StandIn { public TCOS2Card() : base("TCOS2") { } }
     public class TCOS3Card : StandIn { public TCOS3Card() : base("TCOS3") { } }
+    public class TCOS4Card : StandIn { public TCOS4Card() : base("TCOS4") { } }
+    public class SMCBCard : StandIn { public SMCBCard() : base("SMCB") { } }
 }

@@ -426,7 +426,7 @@ namespace libSmartCard
 			{
 				bool bAntwort = this.pcscWrapper.ReaderValidCard(this.iContext, sReader);
                 // The reader state is queried but the result does not affect the returned value.
-                ERRORS.PCSC_ERRORS err = pcscWrapper.getReaderState(this.iContext, sReader); 
+                var err = pcscWrapper.getReaderState(this.iContext, sReader); 
 				return bAntwort;
 			}
 			catch (Exception)

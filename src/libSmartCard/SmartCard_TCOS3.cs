@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using libPCSCWrapper;
 using libPCSC;
 using libSmartCard.Types;
 

@@ -29,7 +29,7 @@ namespace VirtualCard
 
         private static byte[] ATR(params byte[] historical)
         {
-            byte[] head = { 0x3B, (byte)(0x80 | historical.Length), 0x01 };
+            byte[] head = { 0x3B, (byte)(0x90 | historical.Length), 0x11, 0x01 };
             byte[] atr = head.Concat(historical).Concat(new byte[1]).ToArray();
             for (int i = 1; i < atr.Length - 1; i++) atr[atr.Length - 1] ^= atr[i];
             return atr;
@@ -79,7 +79,7 @@ namespace VirtualCard
         /// </summary>
         private static Card HealthCard(string cardNumber, string secondAid)
         {
-            Card c = new Card() { ATR = ATR(0x81, 0x00, 0x05, 0xFF, 0x03, 0x00, 0x00, 0x00) };
+            Card c = new Card() { ATR = ATR(0x81, 0x00, 0x05, 0xFF, 0x03, 0x00, 0x00, 0x00), Format2Only = true };
             c.MF = DF(0x3F00, null);
             c.MF.Add(EF(0x2F01, T(0xD3, Encoding.ASCII.GetBytes("TSYSITCOSFC20100"))));
             c.MF.Add(EF(0x2F02, T(0x5A, Hex(cardNumber))));

@@ -159,6 +159,10 @@ namespace VirtualCard
         /// False for a plain ISO card, which knows no CLA 80 commands.
         /// </summary>
         public bool Proprietary = true;
+        /// <summary>
+        /// True for a health-professional card: PINs arrive only as format-2 blocks.
+        /// </summary>
+        public bool Format2Only;
         public Dictionary<byte, CardKey> Keys = new Dictionary<byte, CardKey>();
         private CardFile currentDF;
         private CardFile currentEF;
@@ -560,9 +564,12 @@ namespace VirtualCard
         /// <summary>
         /// A PIN arrives as an ISO 9564 format-2 block (2L digits F...) or as ASCII digits.
         /// </summary>
-        public static string DecodePin(byte[] block)
+        private string DecodePin(byte[] block)
         {
-            if (block.Length == 8 && (block[0] >> 4) == 2)
+            bool format2 = block.Length == 8 && (block[0] >> 4) == 2;
+            if (Format2Only && !format2)
+                return null;
+            if (format2)
             {
                 int len = block[0] & 0x0F;
                 StringBuilder sb = new StringBuilder();
@@ -580,7 +587,7 @@ namespace VirtualCard
         /// Splits old and new PIN: two format-2 blocks, or ASCII where the old one has the length
         /// of the value it must match.
         /// </summary>
-        private static void SplitPins(byte[] data, int oldLength, out string sOld, out string sNew)
+        private void SplitPins(byte[] data, int oldLength, out string sOld, out string sNew)
         {
             if (data.Length == 16 && (data[0] >> 4) == 2 && (data[8] >> 4) == 2)
             {
@@ -588,6 +595,9 @@ namespace VirtualCard
                 sNew = DecodePin(data.Skip(8).ToArray());
                 return;
             }
+            sOld = sNew = null;
+            if (Format2Only)
+                return;
             oldLength = Math.Min(oldLength, data.Length);
             sOld = Encoding.ASCII.GetString(data, 0, oldLength);
             sNew = Encoding.ASCII.GetString(data, oldLength, data.Length - oldLength);
@@ -625,7 +635,7 @@ namespace VirtualCard
             string sOld, sNew;
             SplitPins(data, expected.Length, out sOld, out sNew);
             if (sOld != expected) return WrongPin(p);
-            if (sNew.Length < 4 || !sNew.All(char.IsDigit)) return SW(0x6A80);
+            if (sNew == null || sNew.Length < 4 || !sNew.All(char.IsDigit)) return SW(0x6A80);
             p.Value = sNew;
             p.Transport = false;
             p.Retry = Pin.MaxRetry;

@@ -11,7 +11,7 @@ namespace Tests.libPCSC
     /// </summary>
     public class pcscWrapperLocalCardTests : IClassFixture<TCOS3Card>
     {
-        private static readonly byte[] TCOS3ATR = HelperClass.HexStringToByte("3B88018000056D0301000063");
+        private static readonly byte[] TCOS3ATR = HelperClass.HexStringToByte("3B9811018000056D0301000062");
 
         [Fact]
         public void TalksToTheCard()
@@ -72,7 +72,7 @@ namespace Tests.libPCSC
             readerChange inserted = watchOnce(() => card = new StandIn("HBA"));
             Assert.True(inserted.CardInserted);
             Assert.False(inserted.CardRemoved);
-            Assert.Equal(0x81, inserted.ATR[3]);
+            Assert.Equal(0x81, inserted.ATR[4]);
 
             readerChange removed = watchOnce(() => card.Remove());
             Assert.True(removed.CardRemoved);

@@ -11,7 +11,7 @@ namespace libPCSC.pcscWrapper
         {
             MyName = (sVersion == "V3") ? "microSD TCOS V3" : "microSD TCOS V1";
             // A TCOS 3.1 card: historical bytes 80 00 05 6D 03 01 00 00 (see SmartCard.getMajorVersion).
-            MyATR = new byte[] { 0x3B, 0x88, 0x01, 0x80, 0x00, 0x05, 0x6D, 0x03, 0x01, 0x00, 0x00, 0x63 };
+            MyATR = new byte[] { 0x3B, 0x98, 0x11, 0x01, 0x80, 0x00, 0x05, 0x6D, 0x03, 0x01, 0x00, 0x00, 0x62 };
             StatusRetries = 100;
             StatusSleepingTime = 50;
         }
