@@ -64,8 +64,12 @@ namespace libPCSC
             }
             if (iLength == 0x80 || iPos + iLength > bData.Length)
                 return false;
-            myValue = new byte[iLength];
-            Array.Copy(bData, iPos, myValue, 0, iLength);
+            myValue = null;
+            if (iLength > 0)
+            {
+                myValue = new byte[iLength];
+                Array.Copy(bData, iPos, myValue, 0, iLength);
+            }
             iPos += iLength;
             myTLV = new byte[iPos - iStart];
             Array.Copy(bData, iStart, myTLV, 0, myTLV.Length);
@@ -85,6 +89,9 @@ namespace libPCSC
             get { return myValue == null ? 0 : myValue.Length; }
         }
 
+        /// <summary>
+        /// Null for an empty value (e.g. 88 00) as for no object at all.
+        /// </summary>
         public byte[] Value
         {
             get { return myValue; }

@@ -135,7 +135,11 @@ namespace VirtualCard
                 case "TCOS3":
                     return TcosCard(ATR(0x80, 0x00, 0x05, 0x6D, 0x03, 0x01, 0x00, 0x00), Hex("056D0000000000000303010000"), "NKS V3.0");
                 case "TCOS4":
-                    return TcosCard(new byte[] { 0x3B, 0x10, 0x96 }, Hex("05FF0000000000000C03040000"), "TCKEY V1.1");
+                    // ECC keys are held in records of EF 5100; key 03 waits to be activated.
+                    c = TcosCard(new byte[] { 0x3B, 0x10, 0x96 }, Hex("05FF0000000000000C03040000"), "TCKEY V1.1");
+                    c.MF.Children.First(f => f.IsDF).Add(RecordEF(0x5100, 128, 4, new byte[0], new byte[0], new byte[0], new byte[0]));
+                    c.Keys[0x03] = new CardKey() { ID = 0x03, Name = "ECC", LCS = 0x04 };
+                    return c;
                 default:
                     // A plain ISO card: no TCOS commands (CLA 80 unknown), one data file.
                     c = new Card() { ATR = new byte[] { 0x3B, 0x02, 0x14, 0x50 }, Proprietary = false };

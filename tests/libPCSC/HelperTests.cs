@@ -135,6 +135,7 @@ namespace Tests.libPCSC
             Assert.Equal(4, t.getSubObjects().Length);
             Assert.Null(t.getSubObject(0x84));
             Assert.Null(t.getSubObject(0x83).getSubObjects());
+            Assert.Null(new TLVObject(new byte[] { 0x88, 0x00 }).Value);
         }
 
         [Fact]
