@@ -781,20 +781,15 @@ namespace libSmartCard
 
       BeginTransaction();
 
-      // For PIN 0x81 only the PUK is sent, with P1 0x01, after selecting the application, so any
-      // new PIN given is dropped. bPWDOld still holds the raw digits when no new PIN was given,
-      // because only the else branch above formats it.
+      // PIN 0x81 lives in its application, which is selected first (as in getPinStatus).
       if (bPWDID == 0x81)
       {
-        CardResponse sresult = SelectApplicationbyAppID("D27600006601");
+        CardResponse sresult = SelectApplicationbyAppID(myCardType == "Institutionskarte" || myCardType == "Kassenärztliche Bundesvereingung Praxisausweis" || myCardType == "SMC-B Testkarte" || myCardType == "Kassenzahnärztliche Bundesvereinigung Praxisausweis" ? "D27600014607" : "D27600006601");
         if (!sresult.Success)
         {
           EndTransaction();
           return new CardResponse(0x24, sresult.SW, null, "Select Application failed", "resetpin");
         }
-        bP1 = 0x01;
-        bInput = new byte[8];
-        bInput = bPWDOld;
       }
 
       libPCSC.APDU apdu = new libPCSC.APDU(0x00, 0x2C, bP1, bPWDID, bInput);
