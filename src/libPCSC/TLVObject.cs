@@ -53,6 +53,8 @@ namespace libPCSC
             if (iPos >= bData.Length)
                 return false;
             int iLength = bData[iPos++];
+            if (iLength == 0x80)
+                return false;
             if (iLength > 0x80)
             {
                 int iBytes = iLength & 0x7F;
@@ -62,7 +64,7 @@ namespace libPCSC
                 for (int i = 0; i < iBytes; i++)
                     iLength = (iLength << 8) | bData[iPos++];
             }
-            if (iLength == 0x80 || iPos + iLength > bData.Length)
+            if (iPos + iLength > bData.Length)
                 return false;
             myValue = null;
             if (iLength > 0)

@@ -143,10 +143,12 @@ namespace Tests.libPCSC
         {
             byte[] key = TLVObject.generateTLVObject((short)0x7F49, TLVObject.ConcateByte(
                 TLVObject.generateTLVObject(0x06, new byte[] { 0x2A, 0x86 }),
-                TLVObject.generateTLVObject(0x86, new byte[200])));
-            Assert.Equal(new byte[] { 0x7F, 0x49, 0x81, 0xCF }, key.Take(4).ToArray());
+                TLVObject.generateTLVObject(0x86, new byte[200]),
+                TLVObject.generateTLVObject(0x87, new byte[128])));
+            Assert.Equal(new byte[] { 0x7F, 0x49, 0x82, 0x01, 0x52 }, key.Take(5).ToArray());
             TLVObject t = new TLVObject(key);
             Assert.Equal(200, t.getSubObject(0x86).Length);
+            Assert.Equal(128, t.getSubObject(0x87).Length);
             Assert.Equal(new byte[] { 0x82, 0x01, 0x2C }, TLVObject.generateTLVObject(0x04, new byte[300]).Skip(1).Take(3).ToArray());
         }
 
