@@ -58,7 +58,7 @@ namespace VirtualCard
 
         public static CardFile RecordEF(ushort fid, int recordLength, int maxRecords, params byte[][] records)
         {
-            CardFile f = Card.FromFCP(Fcp(T(0x80, Id((ushort)(recordLength * maxRecords))), T(0x82, 0x04, 0x41, 0x00, (byte)recordLength, (byte)maxRecords), T(0x83, Id(fid)), T(0x88)));
+            CardFile f = Card.FromFCP(Fcp(T(0x80, Id((ushort)(recordLength * maxRecords))), T(0x82, 0x04, 0x41, (byte)(recordLength >> 8), (byte)recordLength, (byte)maxRecords), T(0x83, Id(fid)), T(0x88)));
             f.Records.AddRange(records);
             return f;
         }
@@ -116,6 +116,64 @@ namespace VirtualCard
             return c;
         }
 
+        /// <summary>
+        /// A VFS file table entry: version 1, size, flags (08 directory), access (1 public,
+        /// else protected), record number, container, secret, file and directory name.
+        /// </summary>
+        private static byte[] VfsEntry(int size, byte flags, byte access, byte record, byte container, ushort secret, string name, string dir)
+        {
+            byte[] e = new byte[34];
+            e[0] = 1;
+            e[1] = (byte)(size >> 24); e[2] = (byte)(size >> 16); e[3] = (byte)(size >> 8); e[4] = (byte)size;
+            e[5] = flags; e[6] = access; e[7] = 0; e[8] = record; e[9] = container;
+            e[10] = (byte)(secret >> 8); e[11] = (byte)secret;
+            Encoding.ASCII.GetBytes(name).CopyTo(e, 16);
+            Encoding.ASCII.GetBytes(dir).CopyTo(e, 25);
+            return e;
+        }
+
+        /// <summary>
+        /// The MS-CSP application MSCP: the TSEC key map 80FF (16 free records), the TSEC file
+        /// 80FD, the virtual file 8080, and the card's virtual file system: system file 8041
+        /// (container 0 on secret 0901), file table 8042, public records 8043 and protected
+        /// records 8044.
+        /// </summary>
+        private static void CspApplication(CardFile mf)
+        {
+            CardFile mscp = mf.Add(DF(0x5000, "4D534350"));
+            byte[] tsec = new byte[2 + 16 * 32];
+            tsec[1] = 0x01;
+            for (int i = 0; i < 16; i++)
+            {
+                byte[] r = Hex("FF4E0000" + "1D2200004331534453490007D2760000030C01000000000000000000");
+                r[2] = (byte)(i + 1); r[3] = (byte)(0x81 + i);
+                r.CopyTo(tsec, 2 + i * 32);
+            }
+            mscp.Add(EF(0x80FF, tsec));
+            mscp.Add(EF(0x80FD, new byte[102]));
+            mscp.Add(EF(0x8080, new byte[5]));
+            byte[] system = new byte[3 + 16 + 32 * 6];
+            system[0] = 1; system[1] = 0x53; system[2] = 0x43;
+            byte[] container0 = { 1, 0x01, 0x09, 0x01, 0x01, 0x01 };
+            container0.CopyTo(system, 19);
+            mscp.Add(EF(0x8041, system));
+            byte[] guid = Encoding.Unicode.GetBytes("8949010000123456789-DF02-C000");
+            byte[] cmap = new byte[86];
+            guid.CopyTo(cmap, 0);
+            cmap[80] = 0x03; cmap[84] = 0x00; cmap[85] = 0x08;
+            byte[] cert = Hex("308203A0A003020102");
+            byte[][] table = {
+                VfsEntry(0, 0x08, 1, 0, 0, 0, "mscp", ""),
+                VfsEntry(16, 0, 1, 1, 0, 0, "cardid", ""),
+                VfsEntry(6, 0, 1, 2, 0, 0, "cardcf", ""),
+                VfsEntry(86, 0, 1, 3, 0, 0, "cmapfile", "mscp"),
+                VfsEntry(cert.Length, 0, 1, 4, 0, 0, "kxc00", "mscp"),
+                VfsEntry(256, 0, 2, 1, 0, 0x0901, "ksec00", "mscp") };
+            mscp.Add(EF(0x8042, new byte[] { 1, (byte)table.Length }.Concat(table.SelectMany(e => e)).ToArray()));
+            mscp.Add(RecordEF(0x8043, 255, 8, Hex("89490100001234567890000000000000"), new byte[6], cmap, cert));
+            mscp.Add(RecordEF(0x8044, 256, 8, Enumerable.Range(0, 256).Select(i => (byte)i).ToArray()));
+        }
+
         public static Card Create(string name)
         {
             Card c;
@@ -133,7 +191,9 @@ namespace VirtualCard
                 case "TCOS2":
                     return TcosCard(ATR(0x80, 0x00, 0x05, 0x60, 0x02, 0x00, 0x00, 0x00), null, "NKS V2.2");
                 case "TCOS3":
-                    return TcosCard(ATR(0x80, 0x00, 0x05, 0x6D, 0x03, 0x01, 0x00, 0x00), Hex("056D0000000000000303010000"), "NKS V3.0");
+                    c = TcosCard(ATR(0x80, 0x00, 0x05, 0x6D, 0x03, 0x01, 0x00, 0x00), Hex("056D0000000000000303010000"), "NKS V3.0");
+                    CspApplication(c.MF);
+                    return c;
                 case "TCOS4":
                     // ECC keys are held in records of EF 5100; key 03 waits to be activated.
                     c = TcosCard(new byte[] { 0x3B, 0x10, 0x96 }, Hex("05FF0000000000000C03040000"), "TCKEY V1.1");

@@ -331,9 +331,7 @@ namespace libSmartCard.Utility
         /// </summary>
         public string PinIDAsString {
             get {
-                // Decoding one byte as UTF-16 needs two bytes, so this gives the replacement
-                // character instead of the PIN number.
-                return System.Text.Encoding.Unicode.GetString(new byte[1] { pinID });
+                return SBConvert.HexValuesToHexString(new byte[1] { pinID });
             }
         }
         /// <summary>

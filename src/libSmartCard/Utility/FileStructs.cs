@@ -187,14 +187,14 @@ namespace libSmartCard.Utility
                                     // Each entry after the version byte is 14 bytes of fields
                                     // followed by 9 bytes of file name and 9 bytes of directory
                                     // name, 33 bytes in all.
-                                    fEntry.FileSize = ((bTable[idx++] << 6) + (bTable[idx++] << 4) + (bTable[idx++] << 2) + bTable[idx++]);
+                                    fEntry.FileSize = ((bTable[idx++] << 24) + (bTable[idx++] << 16) + (bTable[idx++] << 8) + bTable[idx++]);
                                     fEntry.Flags = bTable[idx++];
                                     fEntry.Accessrights = bTable[idx++];
                                     fEntry.AppID = bTable[idx++];
                                     fEntry.RecordNr = bTable[idx++];
                                     fEntry.ContainerIndex = bTable[idx++];
-                                    fEntry.SecretID = (short)((bTable[idx++] << 2) + bTable[idx++]);
-                                    fEntry.Reserved = (bTable[idx++] << 6) + (bTable[idx++] << 4) + (bTable[idx++] << 2) + bTable[idx++];
+                                    fEntry.SecretID = (short)((bTable[idx++] << 8) + bTable[idx++]);
+                                    fEntry.Reserved = (bTable[idx++] << 24) + (bTable[idx++] << 16) + (bTable[idx++] << 8) + bTable[idx++];
 
                                     // Filename and directory name (2x9)
                                     bool nullEnd = false;
