@@ -19,8 +19,9 @@ namespace Tests
         public readonly List<string> Seen = new List<string>();
 
         /// <summary>
-        /// Each answer is typed into the dialog's text box and confirmed with OK; null presses
-        /// Cancel. A dialog without a text box (a message box) is closed with OK.
+        /// Each answer is typed into the dialog's text box (a PIN, or a file dialog's file name)
+        /// and confirmed with OK (Open, Save); null presses Cancel. A dialog without a text box (a
+        /// message box) is closed with OK.
         /// </summary>
         public User(params string[] answers)
         {
@@ -62,7 +63,16 @@ namespace Tests
                 Seen.Add(describe(f));
                 Control[] boxes = f.Controls.Find("tbPin", true);
                 string a = myAnswers.Count > 0 ? myAnswers.Dequeue() : null;
-                if (boxes.Length > 0 && a != null)
+                ComboBox fileName = null;
+                foreach (Control c in f.Controls)
+                    if (c.GetType() == typeof(ComboBox) && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown) fileName = (ComboBox)c;
+                if (fileName != null)
+                {
+                    fileName.Text = a ?? "";
+                    foreach (Control c in f.Controls)
+                        if (c is Button && (a == null ? c.Text == "Cancel" : (c.Text == "Open" || c.Text == "Save"))) { ((Button)c).PerformClick(); break; }
+                }
+                else if (boxes.Length > 0 && a != null)
                 {
                     Type(boxes[0], a);
                     Find<Button>(f, "bOK").PerformClick();

@@ -31,7 +31,7 @@ namespace Tests.libSmartCard
             Assert.True(card.SelectMF().Success);
             Assert.Equal(new[] { "2F00", "2F02", "0013" }, card.ListFiles());
             Assert.True(card.SelectApplicationbyAppID("D2760000030102").Success);
-            Assert.Equal(new[] { "4531" }, card.ListFiles());
+            Assert.Equal(new[] { "4531", "C000" }, card.ListFiles());
             Assert.Null(((SmartCard_TCOS3)card).ListApplications(0x2F05));
         }
 
