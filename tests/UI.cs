@@ -50,6 +50,9 @@ namespace Tests
         private static string describe(Control c)
         {
             string s = c.Text;
+            FieldInfo message = c.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (message != null)
+                s += " | " + message.GetValue(c);
             foreach (Control child in c.Controls)
                 if (child is Label || child is Panel) s += " | " + describe(child);
             return s;

@@ -86,13 +86,15 @@ namespace VirtualCard
         }
 
         /// <summary>
-        /// A health-professional card: card number in EF.GDO, PIN 01 with PUK in the MF, and a
-        /// second PIN (reference 81) with its PUK in the DF of the second application.
+        /// A health-professional card: EF.DIR naming its applications, card number in EF.GDO, PIN
+        /// 01 with PUK in the MF, and a second PIN (reference 81) with its PUK in the DF of the
+        /// second application.
         /// </summary>
-        private static Card HealthCard(string cardNumber, string secondAid)
+        private static Card HealthCard(string cardNumber, string secondAid, params byte[][] applications)
         {
             Card c = new Card() { ATR = ATR(0x81, 0x00, 0x05, 0xFF, 0x03, 0x00, 0x00, 0x00), Format2Only = true };
             c.MF = DF(0x3F00, null);
+            c.MF.Add(RecordEF(0x2F00, 64, 4, applications));
             c.MF.Add(EF(0x2F01, T(0xD3, Encoding.ASCII.GetBytes("TSYSITCOSFC20100"))));
             c.MF.Add(EF(0x2F02, T(0x5A, Hex(cardNumber))));
             c.MF.Pins.Add(Pin(0x01, "123456", "12345678"));
@@ -189,14 +191,14 @@ namespace VirtualCard
             switch (name)
             {
                 case "HBA":
-                    return HealthCard("80276001081234567890", "D27600006601");
+                    return HealthCard("80276001081234567890", "D27600006601", DirEntry("D27600014601", "HBA"), DirEntry("D27600006601", "QES"));
                 case "HBA-transport":
-                    c = HealthCard("80276001081234567890", "D27600006601");
+                    c = HealthCard("80276001081234567890", "D27600006601", DirEntry("D27600014601", "HBA"), DirEntry("D27600006601", "QES"));
                     c.MF.Pins[0].Transport = true;
                     c.MF.Pins[0].TransportValue = "000000";
                     return c;
                 case "SMCB":
-                    return HealthCard("80276001731234567890", "D27600014607");
+                    return HealthCard("80276001731234567890", "D27600014607", DirEntry("D27600014607", "SMC-B"));
                 case "TCOS2":
                     return TcosCard(ATR(0x80, 0x00, 0x05, 0x60, 0x02, 0x00, 0x00, 0x00), null, "NKS V2.2");
                 case "TCOS3":
