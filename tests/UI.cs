@@ -13,6 +13,7 @@ namespace Tests
     {
         private readonly Queue<string> myAnswers = new Queue<string>();
         private readonly Timer myTimer = new Timer() { Interval = 50 };
+        private readonly Dictionary<Form, DateTime> myOpened = new Dictionary<Form, DateTime>();
         /// <summary>
         /// The dialogs answered, with the text they showed (title and texts of their labels).
         /// </summary>
@@ -63,12 +64,16 @@ namespace Tests
             foreach (Form f in Application.OpenForms)
             {
                 if (!f.Modal || !f.Visible) continue;
-                Seen.Add(describe(f));
-                Control[] boxes = f.Controls.Find("tbPin", true);
-                string a = myAnswers.Count > 0 ? myAnswers.Dequeue() : null;
                 ComboBox fileName = null;
                 foreach (Control c in f.Controls)
                     if (c.GetType() == typeof(ComboBox) && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown) fileName = (ComboBox)c;
+                // A file dialog is given a second to list its folder: Mono's dialog deadlocks when
+                // closed while it still draws thumbnails.
+                if (!myOpened.ContainsKey(f)) myOpened[f] = DateTime.Now;
+                if (fileName != null && DateTime.Now - myOpened[f] < TimeSpan.FromSeconds(1)) return;
+                Seen.Add(describe(f));
+                Control[] boxes = f.Controls.Find("tbPin", true);
+                string a = myAnswers.Count > 0 ? myAnswers.Dequeue() : null;
                 if (fileName != null)
                 {
                     fileName.Text = a ?? "";

@@ -79,7 +79,7 @@ namespace Tests.libInterface
             using (User user = new User())
             {
                 Assert.False(cm.importCert(other, NKS, "C100", "4531", "", true));
-                Assert.Equal("Zertifikat entspricht nicht dem Schlüssel auf der Karte !", user.Seen[0]);
+                Assert.Equal("Zertifikat entspricht nicht dem Schlüssel auf der Karte ! | Dennoch installieren ?", user.Seen[0]);
             }
             Assert.Equal(own.Thumbprint, cm.LoadCert(NKS, "C100").Thumbprint);
 
@@ -87,7 +87,7 @@ namespace Tests.libInterface
                 Assert.True(cm.Overwrite(NKS, "C100"));
             Assert.Equal(other.Thumbprint, cm.LoadCert(NKS, "C100").Thumbprint);
 
-            string saved = Path.Combine(Path.GetTempPath(), "cert" + Guid.NewGuid().ToString("N") + ".crt");
+            string saved = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "own.crt");
             using (new User(saved))
                 cm.saveCert(own);
             Assert.Equal(own.RawData, File.ReadAllBytes(saved));

@@ -113,7 +113,8 @@ namespace Tests.libInterface
 
                 grid.ClearSelection();
                 grid.Rows[1].Selected = true;
-                string text = Path.Combine(Path.GetTempPath(), "value" + Guid.NewGuid().ToString("N") + ".txt"), binary = text + ".bin";
+                string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+                string text = Path.Combine(dir, "value.txt"), binary = Path.Combine(dir, "value.bin");
                 using (new User(text))
                     menu(view, "mSaveValue").PerformClick();
                 Assert.Equal("3B021450", File.ReadAllText(text));
