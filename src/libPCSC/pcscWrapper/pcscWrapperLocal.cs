@@ -15,7 +15,6 @@ namespace libPCSC.pcscWrapper
     {
         private const uint SCARD_E_TIMEOUT = 0x8010000A;
         private const uint SCARD_E_NO_READERS_AVAILABLE = 0x8010002E;
-        private const uint INFINITE = 0xFFFFFFFF;
         private const string PnPNotification = @"\\?PnP?\Notification";
 
         /// <summary>
@@ -26,6 +25,15 @@ namespace libPCSC.pcscWrapper
         private static readonly bool bWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
 
         private nuint myProtocol = (nuint)(uint)Protocols.SCARD_PROTOCOL_T1;
+
+        /// <summary>
+        /// Contexts already released. pcsc-lite holds a context's lock during a wait, so a cancel
+        /// that comes before the wait begins would leave both the wait and the release hanging;
+        /// watchReaders therefore waits a second at a time and looks here in between. A context
+        /// is released only once: two threads releasing the same context at once (as the reader
+        /// watcher and StopThread do) would hang in pcsc-lite.
+        /// </summary>
+        private static readonly HashSet<nuint> releasedContexts = new HashSet<nuint>();
 
         #region native declarations
         [StructLayout(LayoutKind.Sequential)]
@@ -111,7 +119,11 @@ namespace libPCSC.pcscWrapper
             nuint hContext;
             nuint result = bWindows ? rc(WinSCard.SCardEstablishContext((uint)Scope, IntPtr.Zero, IntPtr.Zero, out hContext))
                                     : rc(PCSCLite.SCardEstablishContext(Scope, IntPtr.Zero, IntPtr.Zero, out hContext));
-            return result == Result.Ok ? hContext : Globals.SCARD_INVALID_HANDLE;
+            if (result != Result.Ok)
+                return Globals.SCARD_INVALID_HANDLE;
+            lock (releasedContexts)
+                releasedContexts.Remove(hContext);
+            return hContext;
         }
 
         /// <summary>
@@ -119,6 +131,11 @@ namespace libPCSC.pcscWrapper
         /// </summary>
         public nuint ReleaseContext(nuint hContext)
         {
+            lock (releasedContexts)
+            {
+                if (!releasedContexts.Add(hContext))
+                    return WinErrors.SCARD_E_INVALID_HANDLE;
+            }
             if (bWindows)
             {
                 WinSCard.SCardCancel(hContext);
@@ -288,8 +305,11 @@ namespace libPCSC.pcscWrapper
                     if (getStatusChange(hContext, 0, sReaders.ToArray(), oldStates, atrs) != Result.Ok)
                         return null;
                 }
+                lock (releasedContexts)
+                    if (releasedContexts.Contains(hContext))
+                        return null;
                 uint[] newStates = (uint[])oldStates.Clone();
-                nuint result = getStatusChange(hContext, INFINITE, sReaders.ToArray(), newStates, atrs);
+                nuint result = getStatusChange(hContext, 1000, sReaders.ToArray(), newStates, atrs);
                 if (result == (nuint)SCARD_E_TIMEOUT)
                     continue;
                 if (result != Result.Ok)
