@@ -56,10 +56,8 @@ namespace libPCSC
         /// </summary>
         public enum SCARD_STATE : uint
         {
-            UNAWARE = 0x0000,
             CHANGED = 0x0002,
             UNKNOWN = 0x0004,
-            UNAVAILABLE = 0x0008,
             EMPTY = 0x0010,
             PRESENT = 0x0020,
             MUTE = 0x0200

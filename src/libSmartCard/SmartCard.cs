@@ -44,12 +44,19 @@ namespace libSmartCard
             pcscWrapper = (IpcscWrapper)Activator.CreateInstance(wrapperType);
             dwProtocol = (UIntPtr)(uint)Protocols.SCARD_PROTOCOL_Tx;
             UIntPtr hCard = pcscWrapper.Connect(Context, Reader, (UIntPtr)(uint)SCARD_ShareMode.SCARD_SHARE_SHARED, ref dwProtocol);
-            // Connect gives either the card handle or a PC/SC error code (0x801000xx).
-            if (((ulong)hCard & 0xFFFFFF00) == 0x80100000)
+            if (isPCSCError(hCard))
                 throw SmartCardException.PCSCError("SmartCard()", HelperClass.GetAttrDesc((PCSC_RETURN)(uint)hCard));
             iCard = hCard;
             bConnected = true;
             myFeatures = pcscWrapper.getTerminalFeatures(iCard);
+        }
+
+        /// <summary>
+        /// Connect gives either the card handle or a PC/SC error code (0x801000xx).
+        /// </summary>
+        private static bool isPCSCError(UIntPtr hCard)
+        {
+            return ((ulong)hCard & 0xFFFFFF00) == 0x80100000;
         }
 
         #region ATR rules
@@ -142,7 +149,7 @@ namespace libSmartCard
             {
                 UIntPtr protocol = (UIntPtr)(uint)Protocols.SCARD_PROTOCOL_Tx;
                 UIntPtr hCard = wrapper.Connect(hContext, Reader, (UIntPtr)(uint)SCARD_ShareMode.SCARD_SHARE_SHARED, ref protocol);
-                if (((ulong)hCard & 0xFFFFFF00) == 0x80100000)
+                if (isPCSCError(hCard))
                     return null;
                 APDU apdu = new APDU(0x80, 0xAA, (byte)CardInfo.VersionInfo, 0x00, null, true);
                 RAPDU rapdu = new RAPDU(wrapper.Transmit(hCard, apdu.COMMAND, protocol));
