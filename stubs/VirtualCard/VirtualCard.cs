@@ -414,7 +414,7 @@ namespace VirtualCard
         }
 
         /// <summary>
-        /// Builds a file from its FCP (62 template, or the bare list that TCOS 2 sends) under the
+        /// Builds a file from its FCP (62 template, or a bare list) under the
         /// current DF; the new file becomes the selected one.
         /// </summary>
         public static CardFile FromFCP(byte[] fcp)
@@ -451,7 +451,8 @@ namespace VirtualCard
             // FCI and FMD may follow the FCP; only the FCP describes the file.
             TLV root = TLV.Parse(data);
             CardFile f = FromFCP(root != null && root.Tag == 0x62 ? root.Encode() : data);
-            if (f.FID != 0 && Child(currentDF, f.FID) != null) return SW(0x6A89);
+            if (f.FID == 0) return SW(0x6A80);
+            if (Child(currentDF, f.FID) != null) return SW(0x6A89);
             if (f.AID != null && AllFiles(MF).Any(x => x.AID != null && x.AID.SequenceEqual(f.AID))) return SW(0x6A89);
             currentDF.Add(f);
             if (f.IsDF) { currentDF = f; currentEF = null; }

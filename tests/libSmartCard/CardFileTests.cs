@@ -71,4 +71,34 @@ namespace Tests.libSmartCard
             Assert.True(card.deleteFile().Success);
         }
     }
+
+    public class TCOS2FileTests : IClassFixture<TCOS2Card>
+    {
+        private readonly SmartCard card = new CardFactory().Connect(StandIn.Reader);
+
+        [Fact]
+        public void CreatesAFileFromItsFCP()
+        {
+            FCP fcp = card.createBinaryFCP(16, 0x4721, 0, LifeCycleStatus.OperationalActivated, InternalFileType.DataFile, false, false, ACL.TCOS2_ALL);
+            Assert.Equal(0x62, fcp.DATA[0]);
+            Assert.Equal("4721", fcp.FileIDAsString);
+            Assert.Equal(16, fcp.FileSize);
+            Assert.True(card.createFile(fcp).Success);
+            Assert.True(card.SelectFilebyID(0x4721).Success);
+            Assert.True(card.writeBinaryFile(new byte[] { 1, 2, 3 }).Success);
+            Assert.Equal(new byte[] { 1, 2, 3 }, card.readBinaryFile(3).Response);
+        }
+
+        [Fact]
+        public void CreatesADirectoryWithItsName()
+        {
+            FCP fcp = card.createDirectoryFCP(HelperClass.HexStringToByte("D2760000990001"), 0x4722, LifeCycleStatus.OperationalActivated, ACL.TCOS2_ALL);
+            Assert.True(fcp.isDirectory);
+            Assert.Equal(ACL.TCOS2_ALL.myBytes, new TLVObject(fcp.DATA).getSubObject(0x86).TLV);
+            Assert.True(card.SelectMF().Success);
+            Assert.True(card.createFile(fcp).Success);
+            Assert.True(card.SelectMF().Success);
+            Assert.True(card.SelectApplicationbyAppID("D2760000990001").Success);
+        }
+    }
 }

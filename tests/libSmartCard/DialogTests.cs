@@ -1,8 +1,11 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
+using System.Xml;
 using libSmartCard;
 using libSmartCard.UI;
 using Xunit;
@@ -150,6 +153,36 @@ namespace Tests.libSmartCard
             Assert.Equal(6, il.Images.Count);
             Assert.IsType<Icon>(resources.GetObject("$this.Icon"));
             Assert.IsType<Bitmap>(resources.GetObject("toolStripButton3.Image"));
+        }
+
+        [Fact]
+        public void WritesTheReadersIdsIntoThePlist()
+        {
+            // Off the Mac, the form reads C:\temp\usb.xml and writes Z:\tg\...\Info.plist; on Linux
+            // these are file names in the current folder.
+            string old = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ifd" + Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                File.WriteAllText(@"C:\temp\usb.xml", "<plist><dict><key>product_id</key><string>0x4711</string><key>vendor_id</key><string>0x0815  (Vendor)</string>" +
+                    "<key>Media</key><array><dict><key>volumes</key><array><dict><key>_name</key><string>SD_TCOS</string></dict></array></dict></array></dict></plist>");
+                string plist = @"Z:\tg\ifd_tsecscv3.bundle\Contents\Info.plist";
+                File.WriteAllText(plist, "<plist>\n        <dict>\n                <key>ifdVendorID</key>\n                <string>0x0000</string>\n" +
+                    "                <key>ifdProductID</key>\n                <string>0x0000</string>\n        </dict>\n</plist>\n");
+                using (frmMacIfdInstaller frm = new frmMacIfdInstaller())
+                {
+                    DataGridView dgv = User.Find<DataGridView>(frm, "dgvDrives");
+                    typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dgv, new object[] { new DataGridViewCellEventArgs(0, 0) });
+                }
+                XmlDocument x = new XmlDocument();
+                x.Load(plist);
+                Assert.Equal("0x0815", x.SelectSingleNode("//key[.='ifdVendorID']").NextSibling.InnerText);
+                Assert.Equal("0x4711", x.SelectSingleNode("//key[.='ifdProductID']").NextSibling.InnerText);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = old;
+            }
         }
     }
 }

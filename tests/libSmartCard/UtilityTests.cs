@@ -144,6 +144,7 @@ namespace Tests.libSmartCard
             PinRuleReturnValue rv;
             Assert.Equal(PinVerifyReturn.Ok, v.Verify("135790", 6, 8, out rv));
             Assert.Equal(PinVerifyReturn.ToShort, v.Verify("13579", 6, 8, out rv));
+            Assert.Equal(PinVerifyReturn.ToShort, rv.Value);
             Assert.Equal(PinVerifyReturn.ToLong, v.Verify("135791357", 6, 8, out rv));
             Assert.Equal(PinVerifyReturn.RuledOut, v.Verify("135550", 6, 8, out rv));
             Assert.Equal(1, rv.Rule.Id);

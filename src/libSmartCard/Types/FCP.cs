@@ -454,7 +454,7 @@ namespace libSmartCard.Types
                     AcccessRules.myBytes
                     );
             }
-            return fcp;
+            return TLVObject.generateTLVObject((byte)0x62, fcp);
         }
         public override byte[] generateDirectoryFCP(byte[] DirectoryName, UInt16 FileID, LifeCycleStatus LifeCycle, ACL AcccessRules)
         {
@@ -462,10 +462,8 @@ namespace libSmartCard.Types
             byte[] fileID = TLVObject.generateTLVObject((byte)0x83, FileID);
             byte[] aID = TLVObject.generateTLVObject((byte)0x84, DirectoryName);
             byte[] FileType = TLVObject.generateTLVObject((byte)0x85, (byte)0x01);
-            // AccessRules here is the abstract property on this instance, read from the object
-            // being built, and not the AcccessRules argument; with no 86 sub-object it is null and
-            // this line throws.
-            byte[] AccessControl = TLVObject.generateTLVObject((byte)0x86, AccessRules.DATA);
+            // TCOS2 rules carry their own 86 header.
+            byte[] AccessControl = AcccessRules.myBytes;
             byte[] DirectoryData = TLVObject.ConcateByte(
                 directoryType,
                 fileID,
@@ -473,8 +471,6 @@ namespace libSmartCard.Types
                 FileType,
 
                 AccessControl);
-            // The directory fields go inside a 62 template, while generateFileFCP returns its
-            // fields without that wrapper.
             return TLVObject.generateTLVObject((byte)0x62, DirectoryData);
 
         }

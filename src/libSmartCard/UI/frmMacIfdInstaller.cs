@@ -272,6 +272,7 @@ namespace libSmartCard.UI
                         x.SelectSingleNode("//*[text()[contains(.,'ifdProductID')]]").NextSibling.InnerText = i[1].Substring(0, 6);
 
                         fs.Seek(0, SeekOrigin.Begin);
+                        fs.SetLength(0);
                         x.Save(fs);
                         fs.Flush();
                         fs.Close();
@@ -339,6 +340,7 @@ namespace libSmartCard.UI
                     x.SelectSingleNode("//*[text()[contains(.,'ifdProductID')]]").NextSibling.InnerText = i[1].Substring(0, 6);
 
                     fs.Seek(0, SeekOrigin.Begin);
+                    fs.SetLength(0);
                     XmlWriterSettings writerSettings = new XmlWriterSettings();
                     writerSettings.Encoding = Encoding.UTF8;
                     writerSettings.CheckCharacters = true;

@@ -108,9 +108,7 @@ namespace libSmartCard.Utility
                         PinVerifyReturn i = rule.Verify(Pin, iMinLen, iMaxLen);
                         if (i != PinVerifyReturn.Ok)
                         {
-                            // The returned value always says RuledOut, while the return code can
-                            // be ToShort, ToLong or UnknownError as well.
-                            ReturnValue = new PinRuleReturnValue(rule, PinVerifyReturn.RuledOut);
+                            ReturnValue = new PinRuleReturnValue(rule, i);
                             return i;
                         }
 
