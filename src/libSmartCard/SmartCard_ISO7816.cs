@@ -257,11 +257,23 @@ namespace libSmartCard
         }
 
         /// <summary>
-        /// A generic card cannot resize a file.
+        /// Deletes the binary file and creates it again with the data's length, then writes the
+        /// data. The file keeps its ID, short EF, life cycle, type and key/password flags and gets
+        /// the TCOS 2 certificate rules: SmartCard_TCOS2 takes this method from here.
         /// </summary>
         public override CardResponse writeBinaryFileResize(byte[] bData, byte[] bFileID)
         {
-            throw SmartCardException.NotImplemented("writeBinaryFileResize()");
+            if (bData == null)
+                return new CardResponse(0xD6, 0, null, "Invalid Input !", "writeBinaryFileResize");
+            CardResponse r = SelectFilebyID(bFileID, eFileInfo.FileInfo_FCP);
+            if (!r.Success)
+                return r;
+            FCP fcp = getFCPFromData(r.Response);
+            if (!fcp.isBinaryFile)
+                return new CardResponse(0xD6, 0, null, "No binary file !", "writeBinaryFileResize");
+            deleteFile();
+            r = createFile(createBinaryFCP((short)bData.Length, fcp.FileIDAsShort, fcp.ShortEF, fcp.LifeCycle, fcp.FileType, fcp.isKeyFile, fcp.isPasswordFile, ACL.Certificate_TCOS2));
+            return r.Success ? writeBinaryFile(bData) : r;
         }
 
         /// <summary>

@@ -116,4 +116,17 @@ namespace Tests.libInterface
             Assert.Equal("O=Praxis", CertificateManager.getCNFromSubject("O=Praxis"));
         }
     }
+
+    public class CertificateManagerTCOS2Tests : IClassFixture<TCOS2Card>
+    {
+        [Fact]
+        public void ImportsACertificateIntoADeletableFile()
+        {
+            SmartCard card = new CardFactory().Connect(StandIn.Reader);
+            X509Certificate2 other = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "other.cer"));
+            Assert.True(CertificateManager.importCertOnly(other, Languages.German, card, "D2760000030102", "C000", "", true));
+            Assert.Equal(other.RawData.Length, card.getFCPFromData(card.SelectFilebyID("C000", global::libPCSC.eFileInfo.FileInfo_FCP).Response).FileSize);
+            Assert.Equal(other.RawData, card.readBinaryFile().Response);
+        }
+    }
 }
