@@ -76,12 +76,10 @@ namespace HBASMC
         /// </summary>
         public SmartCard Card { set {
                 myCard = value;
-                // This is an exact type comparison, so a subclass of SmartCard_HBA_Base is not
-                // picked up. myHBACard is not cleared when a different card type is assigned.
-                if (myCard.GetType() == typeof(SmartCard_HBA_Base))
-                {
-                    myHBACard = (SmartCard_HBA_Base)myCard;
-                }
+                // Any HBA card class, subclasses included; another card type clears the HBA card.
+                myHBACard = myCard as SmartCard_HBA_Base;
+                // A new card is read with its own number.
+                myCardInfo.CardNumber = "";
                 updateUI();
             }
         }
@@ -109,8 +107,8 @@ namespace HBASMC
         {
             if (myHBACard == null) return;
             this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
-            // The card number is read from the card only once, while the field is still empty. The
-            // designer initialises it to "". Later calls reuse the cached value in every
+            // The card number is read from the card only once per card, while the field is still
+            // empty. The Card setter empties it. Later calls reuse the cached value in every
             // getPinName lookup below.
             if (myCardInfo.CardNumber == "")
             {
@@ -268,15 +266,15 @@ namespace HBASMC
                     if (SD_PukStatus.Found)
                     {
                         // The PUK counter is shown out of 10 and the PIN counter out of 3. Both go
-                        // to Warning once only one try remains, for example "1/3". At 0 they still
-                        // show Warning, not Locked.
-                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", SD_PukStatus.RetryCount > 1 ? pinstate.OK : pinstate.Warning);
+                        // to Warning once only one try remains, for example "1/3", and to Locked
+                        // at 0.
+                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", SD_PukStatus.RetryCount > 1 ? pinstate.OK : SD_PukStatus.RetryCount > 0 ? pinstate.Warning : pinstate.Locked);
                         myPukInfo.Visible = true;
                     } else
                     {
                         myPukInfo.Visible = false;
                     };
-                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", SD_PinStatus.RetryCount > 1 ? pinstate.OK : pinstate.Warning);
+                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", SD_PinStatus.RetryCount > 1 ? pinstate.OK : SD_PinStatus.RetryCount > 0 ? pinstate.Warning : pinstate.Locked);
                 }
                       
             }
@@ -297,14 +295,14 @@ namespace HBASMC
                     if (SD_PukStatus.Found)
                     {
                         myPukInfo.Visible = true;
-                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", SD_PukStatus.RetryCount > 1 ? pinstate.OK : pinstate.Warning);
+                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", SD_PukStatus.RetryCount > 1 ? pinstate.OK : SD_PukStatus.RetryCount > 0 ? pinstate.Warning : pinstate.Locked);
                     }
                     else
                     {
                         myPukInfo.Visible = false;
                     }
 
-                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", SD_PinStatus.RetryCount > 1 ? pinstate.OK : pinstate.Warning);
+                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", SD_PinStatus.RetryCount > 1 ? pinstate.OK : SD_PinStatus.RetryCount > 0 ? pinstate.Warning : pinstate.Locked);
                 }
                 
             }
@@ -315,8 +313,8 @@ namespace HBASMC
             if (!SD_PinStatus.Found)
             {
                 // When the PIN is not on the card, every action for it is hidden. The status text
-                // reuses the unlock caption with the first PIN's name.
-                setPinInfo(myLanguage.getOrNot("pin_unlock").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false)), pinstate.Locked);
+                // reuses the unlock caption with the selected PIN's name.
+                setPinInfo(myLanguage.getOrNot("pin_unlock").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, myPinID == 129 ? "D27600006601" : "D27600014601", false)), pinstate.Locked);
                 bReset.Enabled = false;
                 bReset.Visible = false;
 

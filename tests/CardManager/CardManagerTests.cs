@@ -4,7 +4,10 @@ using System.Reflection;
 using System.Windows.Forms;
 using CardManager;
 using HBASMC;
+using libPCSC.pcscWrapper;
+using libSmartCard;
 using libSmartCard.UI;
+using libSmartCard.Utility;
 using Xunit;
 
 namespace Tests.CardManager
@@ -70,6 +73,22 @@ namespace Tests.CardManager
             Assert.Equal("PIN.QES ändern", find<Button>(uc, "bPinChange2").Text);
             tabs.SelectedIndex = 0;
             Assert.Equal("PIN.CH: Fehlbedienungszähler 3/3", pinLine(uc));
+        }
+
+        private class HBACardClass : SmartCard_HBA_Base
+        {
+            public HBACardClass(UIntPtr context) : base(context, StandIn.Reader, typeof(pcscWrapperLocal)) { }
+        }
+
+        [Fact]
+        public void ShowsACardOfAnHBASubclass()
+        {
+            object pins = typeof(ucManageCard).GetField("myGlobals", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open("HBA"));
+            using (ucManageCard uc = new ucManageCard(new mL(Languages.German), (GlobalPins)pins))
+            {
+                uc.Card = new HBACardClass(new pcscWrapperLocal().EstablishContext());
+                Assert.Equal("PIN.CH: Fehlbedienungszähler 3/3", pinLine(uc));
+            }
         }
 
         [Fact]
