@@ -55,7 +55,8 @@ namespace libInterface
                         DataSet ds = new DataSet();
                         ds.ReadXml(ParamsFile);
                         // Only rows from the Parameter table are read; other tables in the file
-                        // are ignored.
+                        // are ignored. A file without parameters gives an empty list.
+                        if (ds.Tables["Parameter"] != null)
                         foreach (DataRow myRow in ds.Tables["Parameter"].Rows)
                         {
                             if (!myRow.Table.Columns.Contains(colPlugin) || !myRow.Table.Columns.Contains(colName) || !myRow.Table.Columns.Contains(colValue))
@@ -125,9 +126,8 @@ namespace libInterface
                     root.AppendChild(parameter);
                 }
 
-                XmlTextWriter myTextWriter = new XmlTextWriter(ParamsFile, null);
-                root.WriteTo(myTextWriter);
-                myTextWriter.Close();
+                using (XmlTextWriter myTextWriter = new XmlTextWriter(ParamsFile, null))
+                    root.WriteTo(myTextWriter);
                 return true;
             }
             catch (Exception)
@@ -165,6 +165,9 @@ namespace libInterface
             }
             else
             {
+                // A file that is there but could not be read is not overwritten.
+                if (System.IO.File.Exists(ParamsFile))
+                    return false;
                 myParams = new List<AppParam>();
                 AppParam myParam = new AppParam(Plugin, Name, Value, type, bPersistent);
                 myParams.Add(myParam);

@@ -270,20 +270,19 @@ namespace libInterface
 				if ( !myCard.SelectFilebyID( SBConvert.HexStringToByte( FID ) ).Success )
 					return false;
 
-				// Only three bytes are read. CertOK reads index 3, so the exception path makes
-				// this return false unless the card returns more.
-				CardResponse r = myCard.readBinaryFile( 3 );
+				// The whole file is read: CertOK needs the certificate's declared length.
+				CardResponse r = myCard.readBinaryFile();
 				if ( !r.Success )
 					return false;
-
-				// The transaction is ended only on this success path. Early returns and exceptions
-				// leave it open, because this method has no finally block.
-				myCard.EndTransaction();
 
 				byte[] CertStart = r.Response;
 				return CertOK( CertStart );
 				}
 			catch (Exception) { }
+			finally
+			{
+				myCard.EndTransaction();
+			}
 
 			return false;
 		}

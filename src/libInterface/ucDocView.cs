@@ -23,6 +23,11 @@ namespace libInterface
 		/// </summary>
 		string myFile;
 
+		/// <summary>
+		/// True while the text comes from setString; updateLanguage then keeps it.
+		/// </summary>
+		bool bShowsString;
+
         /// <summary>
         /// Einfache Version, um Dokumentation nur mit Titel zu zeigen
         /// </summary>
@@ -71,7 +76,8 @@ namespace libInterface
 
         public void setString(string sData)
         {
-            // Text set here is replaced when updateLanguage reloads myFile.
+            // Text set here stays when the language changes, until LoadFile is called.
+            bShowsString = true;
             webDoc.Visible = false;
             rtbMain.Visible = true;
             rtbMain.Dock = DockStyle.Fill;
@@ -91,6 +97,7 @@ namespace libInterface
         /// </summary>
 		public void LoadFile(string sFileName)
         {
+			bShowsString = false;
 
 			if (VersionInformation.Unix)
 			{
@@ -113,9 +120,8 @@ namespace libInterface
 				return;
 			}
             
-			// Extension check is case-sensitive: ".HTML" takes the rich text path, while ".xhtml"
-			// counts as HTML.
-			bool isHTML = System.IO.Path.GetExtension(sFileName).EndsWith("html") || System.IO.Path.GetExtension(sFileName).EndsWith("htm");
+			// Extension check ignores case: ".HTML" and ".xhtml" count as HTML.
+			bool isHTML = System.IO.Path.GetExtension(sFileName).ToLower().EndsWith("html") || System.IO.Path.GetExtension(sFileName).ToLower().EndsWith("htm");
 
 			try
 			{
@@ -178,6 +184,7 @@ namespace libInterface
         public override void updateLanguage(libSmartCard.UI.Languages l)
         {
             base.updateLanguage(l);
+            if (bShowsString) return;
             // Reloading lets the fallback messages switch language too. With no file loaded yet,
             // File.Exists gets null and the not-found text appears.
             this.clearData();

@@ -109,6 +109,14 @@ namespace Tests.libInterface
         }
 
         [Fact]
+        public void TellsWhetherACertificateIsThere()
+        {
+            Assert.True(CertificateManager.CertThere(card, NKS, "C000"));
+            Assert.False(CertificateManager.CertThere(card, NKS, "C0FF"));
+            Assert.Equal(0, typeof(SmartCard).GetField("iTransactionDepth", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(card));
+        }
+
+        [Fact]
         public void TakesTheCommonNameOutOfASubject()
         {
             Assert.Equal("Erika Beispiel, O=Klinik", CertificateManager.getCNFromSubject("CN=\"Erika Beispiel, O=Klinik\", O=Klinik Beispiel"));
