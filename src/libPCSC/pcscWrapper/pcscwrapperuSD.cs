@@ -267,8 +267,8 @@ namespace libPCSC.pcscWrapper
             return WinErrors.SCARD_F_INTERNAL_ERROR;
         }
         /// <summary>
-        /// A drive already known is rechecked first; if its files are gone, a full search of all
-        /// drives follows.
+        /// A drive already known is rechecked first; if its files or the drive itself are gone, a
+        /// full search of all drives follows.
         /// </summary>
         private bool updateCard()
         {
@@ -278,7 +278,15 @@ namespace libPCSC.pcscWrapper
             }
             else
             {
-                return containsFiles(myDrive) || locateCard();
+                try
+                {
+                    if (containsFiles(myDrive))
+                        return true;
+                }
+                catch (Exception)
+                {
+                }
+                return locateCard();
             }
         }
         #region ### interface functions ###
