@@ -212,6 +212,11 @@ namespace libSmartCard
 
 		private bool stopThread = false;
 
+		/// <summary>
+		/// Guards stopThread and iThreadContext between StopThread and the watcher loop.
+		/// </summary>
+		private object watchLock = new object();
+
 		private Thread ReaderWatch;
 
 		private IpcscWrapper pcscWrapper;
@@ -311,6 +316,7 @@ namespace libSmartCard
 			// the cleanup.
 			this.StopThread();
 			this.RemoteDisconnect();
+			this.pcscWrapper.ReleaseContext(this.iContext);
 		}
 
 		public void RemoteDisconnect()
@@ -324,10 +330,13 @@ namespace libSmartCard
 		{
 			try
 			{
-				this.stopThread = true;
 				// Releasing the watcher's context is meant to unblock a pending watchReaders call
 				// so the loop can see stopThread.
-				this.pcscWrapper.ReleaseContext(this.iThreadContext);
+				lock (this.watchLock)
+				{
+					this.stopThread = true;
+					this.pcscWrapper.ReleaseContext(this.iThreadContext);
+				}
 				if (this.ReaderWatch != null && this.ReaderWatch.ThreadState == ThreadState.Running)
 					this.ReaderWatch.Abort();
 			}
@@ -344,28 +353,46 @@ namespace libSmartCard
 				// null.
 				while (!this.stopThread)
 				{
-					this.iThreadContext = this.pcscWrapper.EstablishContext(UIntPtr.Zero);
+					lock (this.watchLock)
+					{
+						if (this.stopThread)
+							return;
+						this.iThreadContext = this.pcscWrapper.EstablishContext(UIntPtr.Zero);
+					}
 					if (this.iThreadContext == Globals.SCARD_INVALID_HANDLE)
 					{
 						return;
 					}
-					readerChange[] readers = this.pcscWrapper.watchReaders(iThreadContext);
-					this.pcscWrapper.ReleaseContext(this.iThreadContext);
+					readerChange[] readers;
+					try
+					{
+						readers = this.pcscWrapper.watchReaders(iThreadContext);
+					}
+					finally
+					{
+						this.pcscWrapper.ReleaseContext(this.iThreadContext);
+					}
 					if (readers == null)
 					{
 						return;
 					}
 					// Events are raised on the watcher thread, so UI handlers must marshal to
 					// their own thread. Entries without any insert, remove or add flag are not
-					// reported.
-					if (ReaderChanged != null)
+					// reported. A handler's exception does not end the watching.
+					EventHandler<ReaderChangedArgs> handler = ReaderChanged;
+					if (handler != null)
 					{
 						foreach (readerChange reader in readers)
 						{
 							if (reader.CardInserted || reader.CardRemoved || reader.ReaderRemoved || reader.ReaderAdded)
 							{
 								ReaderChangedArgs args = new ReaderChangedArgs(reader.Reader, "Status changed !", reader.CardInserted, reader.CardRemoved, reader.ReaderRemoved, reader.ReaderAdded, reader.ATR);
-								ReaderChanged(this, args);
+								try
+								{
+									handler(this, args);
+								}
+								catch (Exception)
+								{ }
 							}
 						}
 					}
@@ -596,9 +623,9 @@ namespace libSmartCard
 		public bool isContactless(string Reader)
 		{
 			// Returns true only for 13-byte ATRs of the form 3B 88 80 01 with 4C 47 at offset 5 or
-			// 6, or with FF FF at offsets 5 and 6. A null ATR throws here.
+			// 6, or with FF FF at offsets 5 and 6. A null ATR gives false.
 			byte[] bATR = SmartCard.getATRBytes(Reader, this.pcscWrapper, this.iContext);
-			if (bATR.Length == (int)13)
+			if (bATR != null && bATR.Length == (int)13)
 			{
 				if ((((bATR[0] != (byte)0x3b) || (bATR[1] != (byte)0x88)) || ((bATR[2] != (byte)0x80) || (bATR[3] != (byte)0x01)) || ((bATR[5] != (byte)0x4c) || (bATR[6] != (byte)0x47))) && 
                     (((bATR[0] != (byte)0x3b) || (bATR[1] != (byte)0x88)) || ((bATR[2] != (byte)0x80) || (bATR[3] != (byte)0x01)) || ((bATR[6] != (byte)0x4c) || (bATR[7] != (byte)0x47))))

@@ -46,7 +46,7 @@ namespace libSmartCard
 			get
 			{
 				int i=0;
-				while((FolderPath[i] != null) && (i < 128))
+				while((i < 128) && (FolderPath[i] != null))
 					i++;
 				
 				return i;
@@ -85,7 +85,7 @@ namespace libSmartCard
 			{
 				string tmpPath = "";
 				int i = 0;
-				while(FolderPath[i] != null)
+				while((i < 128) && (FolderPath[i] != null))
 					tmpPath += FolderPath[i++] +"\\";
 				
 				return tmpPath;

@@ -589,31 +589,36 @@ namespace libSmartCard
       BeginTransaction();
 
       string throwaway = "Unknown Number";
-      if (SelectMF().Success)
+      try
       {
-        if (SelectFilebyID(bFileID).Success)
+        if (SelectMF().Success)
         {
-          CardResponse result = readBinaryFile();
-          if (result.Success)
+          if (SelectFilebyID(bFileID).Success)
           {
-            byte[] data = result.Response;
-            if (data != null)
+            CardResponse result = readBinaryFile();
+            if (result.Success)
             {
-              libPCSC.TLVObject obj = new libPCSC.TLVObject(data);
-              if (obj != null)
+              byte[] data = result.Response;
+              if (data != null)
               {
-                string csd = libPCSC.HelperClass.HexValuesToHexString(obj.Value);
-                if (csd.Length > 0)
+                libPCSC.TLVObject obj = new libPCSC.TLVObject(data);
+                if (obj != null)
                 {
-                  throwaway = csd;
+                  string csd = libPCSC.HelperClass.HexValuesToHexString(obj.Value);
+                  if (csd.Length > 0)
+                  {
+                    throwaway = csd;
+                  }
                 }
               }
             }
           }
         }
       }
-
-      EndTransaction();
+      finally
+      {
+        EndTransaction();
+      }
 
       return throwaway;
     }
@@ -717,9 +722,9 @@ namespace libSmartCard
           }
         }
 
-      // Data 83 01 81 names password 0x81 as the object to be queried by the card-specific list
-      // command 0x80 0xAA.
-      byte[] data = { 0x83, 0x01, 0x81 };
+      // Data 83 01 xx names the password whose PUK is asked as the object to be queried by the
+      // card-specific list command 0x80 0xAA.
+      byte[] data = { 0x83, 0x01, bPWDID };
 
       libPCSC.APDU apdu = new libPCSC.APDU(0x80, 0xAA, 0x09, 0x00, data, 0xFFFF);
       libPCSC.RAPDU rapdu = new libPCSC.RAPDU(pcscWrapper.Transmit(iCard, apdu.COMMAND, dwProtocol));

@@ -194,36 +194,41 @@ namespace libSmartCard
         public override string getCardNumber(byte[] bFileID)
         {
             // The select and read steps run inside one transaction so no other process can change
-            // the selected file between them; EndTransaction is reached on every non-throwing
-            // path.
+            // the selected file between them; EndTransaction is reached on every path.
             BeginTransaction();
             // Any failed step leaves this fallback text, so callers get a string and never an
             // exception from a failed select or read.
             string CardNumber = "Unknown Number";
-            if (SelectMF().Success)
+            try
             {
-                if (SelectFilebyID(bFileID).Success)
+                if (SelectMF().Success)
                 {
-                    CardResponse Response = readBinaryFile();
-                    if (Response.Success)
+                    if (SelectFilebyID(bFileID).Success)
                     {
-                        byte[] bResponse = Response.Response;
-                        if (bResponse != null)
+                        CardResponse Response = readBinaryFile();
+                        if (Response.Success)
                         {
-                            libPCSC.TLVObject TagFF = new libPCSC.TLVObject(bResponse);
-                            if (TagFF != null)
+                            byte[] bResponse = Response.Response;
+                            if (bResponse != null)
                             {
-                                string sCardNumber = libPCSC.HelperClass.HexValuesToHexString(TagFF.Value);
-                                // The last hex digit of the value is dropped; for example a value
-                                // rendering as "E41212585100" becomes "E4121258510".
-                                if (sCardNumber.Length > 0)
-                                    CardNumber = sCardNumber.Remove(sCardNumber.Length - 1);
+                                libPCSC.TLVObject TagFF = new libPCSC.TLVObject(bResponse);
+                                if (TagFF != null)
+                                {
+                                    string sCardNumber = libPCSC.HelperClass.HexValuesToHexString(TagFF.Value);
+                                    // The last hex digit of the value is dropped; for example a value
+                                    // rendering as "E41212585100" becomes "E4121258510".
+                                    if (sCardNumber.Length > 0)
+                                        CardNumber = sCardNumber.Remove(sCardNumber.Length - 1);
+                                }
                             }
                         }
                     }
                 }
             }
-            EndTransaction();
+            finally
+            {
+                EndTransaction();
+            }
             return CardNumber;
         }
 

@@ -496,31 +496,37 @@ namespace libSmartCard
 		{
 			this.BeginTransaction();
 			string cardnumber = "Unknown Number";
-			if (this.SelectMF().Success) 
+			try
 			{
-				if (this.SelectFilebyID(bFileID).Success)
+				if (this.SelectMF().Success) 
 				{
-					libSmartCard.CardResponse myRet = this.readBinaryFile();
-					if (myRet.Success)
+					if (this.SelectFilebyID(bFileID).Success)
 					{
-						Byte[] bData = myRet.Response;
-						if (bData != null)
+						libSmartCard.CardResponse myRet = this.readBinaryFile();
+						if (myRet.Success)
 						{
-							libPCSC.TLVObject myTLVVersion = new libPCSC.TLVObject(bData);
-							if (myTLVVersion != null)
+							Byte[] bData = myRet.Response;
+							if (bData != null)
 							{
-								string tmp;
-								tmp = libPCSC.HelperClass.HexValuesToHexString(myTLVVersion.Value);
-								// The last hex character is dropped, so value text "123456789F"
-								// becomes "123456789".
-								if (tmp.Length > 0)
-									cardnumber = tmp.Remove(tmp.Length-1);
+								libPCSC.TLVObject myTLVVersion = new libPCSC.TLVObject(bData);
+								if (myTLVVersion != null)
+								{
+									string tmp;
+									tmp = libPCSC.HelperClass.HexValuesToHexString(myTLVVersion.Value);
+									// The last hex character is dropped, so value text "123456789F"
+									// becomes "123456789".
+									if (tmp.Length > 0)
+										cardnumber = tmp.Remove(tmp.Length-1);
+								}
 							}
 						}
 					}
 				}
 			}
-			this.EndTransaction();
+			finally
+			{
+				this.EndTransaction();
+			}
 			return cardnumber;
 		}
 

@@ -87,6 +87,25 @@ namespace Tests.libSmartCard
             Assert.True(card.SelectFilebyID(0x4721).Success);
             Assert.True(card.writeBinaryFile(new byte[] { 1, 2, 3 }).Success);
             Assert.Equal(new byte[] { 1, 2, 3 }, card.readBinaryFile(3).Response);
+
+            FCP records = card.createRecordFCP(64, 0x4723, 32, 2, 0, FileDescriptor.LinearFixed, LifeCycleStatus.OperationalActivated, InternalFileType.DataFile, false, false, ACL.TCOS2_ALL);
+            Assert.True(records.isRecord);
+            Assert.Equal(2, records.RecordCount);
+            Assert.True(card.createFile(records).Success);
+            Assert.True(card.appendRecord(new byte[] { 1, 2 }).Success);
+            Assert.Equal(new byte[] { 1, 2 }, card.readRecord(1).Response);
+        }
+
+        [Fact]
+        public void ReadsTheBitsOfFileTypesAndAccessModes()
+        {
+            FCP password = new FCP_TCOS2(HelperClass.HexStringToByte("6204850201C0"));
+            Assert.True(password.isPasswordFile && password.isKeyFile);
+            password = new FCP_TCOS2(HelperClass.HexStringToByte("620485020180"));
+            Assert.True(password.isPasswordFile);
+            Assert.False(password.isKeyFile);
+            Assert.True(new AccessRuleObject(HelperClass.HexStringToByte("AB058001019000")).EveryOneRead());
+            Assert.False(new AccessRuleObject(HelperClass.HexStringToByte("AB058001109000")).EveryOneRead());
         }
 
         [Fact]
@@ -94,6 +113,7 @@ namespace Tests.libSmartCard
         {
             FCP fcp = card.createDirectoryFCP(HelperClass.HexStringToByte("D2760000990001"), 0x4722, LifeCycleStatus.OperationalActivated, ACL.TCOS2_ALL);
             Assert.True(fcp.isDirectory);
+            Assert.Equal(InternalFileType.DataFile, fcp.FileType);
             Assert.Equal(ACL.TCOS2_ALL.myBytes, new TLVObject(fcp.DATA).getSubObject(0x86).TLV);
             Assert.True(card.SelectMF().Success);
             Assert.True(card.createFile(fcp).Success);

@@ -106,10 +106,20 @@ namespace libSmartCard.Types
 
         public bool ContainsInstruction(byte Instruction)
         {
-            // The bitmap test only checks for overlapping bits with the instruction byte, so for
-            // instance B0 matches any map with bit 80, 20 or 10 set.
+            // Each bit of the map stands for a group of instructions (AMEFBitMap), for instance
+            // bit 01 for B0, B2 and A0.
             if (isBitMap())
-                return (BitMap & Instruction) != 0;
+                switch (Instruction)
+                {
+                    case 0xB0: case 0xB2: case 0xA0: return (BitMap & (byte)AMEFBitMap.ReadSearch) != 0;
+                    case 0xD6: case 0xDC: return (BitMap & (byte)AMEFBitMap.Update) != 0;
+                    case 0xE2: return (BitMap & (byte)AMEFBitMap.AppendRecord) != 0;
+                    case 0x04: return (BitMap & (byte)AMEFBitMap.Deactivate) != 0;
+                    case 0x44: return (BitMap & (byte)AMEFBitMap.Activate) != 0;
+                    case 0xE6: return (BitMap & (byte)AMEFBitMap.Terminate) != 0;
+                    case 0xE4: return (BitMap & (byte)AMEFBitMap.DeleteSelf) != 0;
+                    default: return false;
+                }
             else
                 return (Modes == 0x84) && (INS == Instruction);
         }

@@ -255,11 +255,12 @@ namespace libSmartCard.Types
             get
             {
                 TLVObject fileType = myTLV.getSubObject(0x85);
-                if (fileType != null)
+                if (fileType != null && fileType.Value != null && fileType.Value.Length > 1)
                 {
                     byte[] fileTypeData = fileType.Value;
                     // The file type is in the low nibble of the second 85 byte; an 85 with one
-                    // byte throws here, unlike the password and key checks.
+                    // byte, as in a directory, counts as a data file like the password and key
+                    // checks do.
                     return (InternalFileType)(fileTypeData[1] & 0x0F);
                 }
                 return InternalFileType.DataFile;
@@ -298,9 +299,8 @@ namespace libSmartCard.Types
                 {
                     byte[] fileType = ftype.Value;
                     if (fileType.Length <= 1) return false;
-                    // Any second byte of 40 or more counts as a key file, so a password file (bit
-                    // 80) is also reported as a key file.
-                    return (int)(fileType[1]) >= 0x40;
+                    // Bit 40 of the second 85 byte marks a key file.
+                    return ((int)(fileType[1] & 0x40)) != 0;
                 }
                 return false;
             }
@@ -428,11 +428,13 @@ namespace libSmartCard.Types
 
         public override byte[] generateFileFCP(Int16 FileSize, UInt16 FileID, Int16 RecordLength, byte RecordCount, byte ShortEF, FileDescriptor Descriptor, LifeCycleStatus LifeCycle, InternalFileType FileType, bool KeyData, bool PasswordData, ACL AcccessRules)
         {
-            // Record length, record count, short EF, life cycle, key and password flags are taken
-            // but not written; the type is fixed at 01 00.
+            // Short EF, life cycle, key and password flags are taken but not written; the type is
+            // fixed at 01 00. A record file gets descriptor, 41 and its record length; the record
+            // count follows from the size.
             byte[] fileSize = TLVObject.generateTLVObject((byte)0x81, FileSize);
             //2nd generate the FileDescripor Byte
-            byte[] fileDesc = TLVObject.generateTLVObject((byte)0x82, (byte)Descriptor);
+            byte[] fileDesc = Descriptor == FileDescriptor.Transparent ? TLVObject.generateTLVObject((byte)0x82, (byte)Descriptor)
+                : TLVObject.generateTLVObject((byte)0x82, new byte[] { (byte)Descriptor, 0x41, (byte)RecordLength });
             //3rd generate the FileID Byte
             byte[] fileID = TLVObject.generateTLVObject((byte)0x83, FileID);
             //4th generate the type field
