@@ -82,9 +82,9 @@ namespace Tests.libSmartCard
                 Button ok = User.Find<Button>(dlg, "bOK");
                 User.Type(first, key + "x7");
                 Assert.Equal("01 23 45 67 89 AB CD EF\n", first.Text.Substring(0, 24));
-                User.Type(second, key.Substring(0, 46));
+                User.Type(second, key.Substring(0, 46) + "\b");
                 Assert.False(ok.Enabled);
-                User.Type(second, "EF");
+                User.Type(second, "DEF");
                 Assert.True(ok.Enabled);
                 ok.PerformClick();
                 Assert.Equal(key.ToUpper(), dlg.MyKey);
@@ -164,6 +164,7 @@ namespace Tests.libSmartCard
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ifd" + Guid.NewGuid().ToString("N"))).FullName;
             try
             {
+                new frmMacIfdInstaller().Dispose();
                 File.WriteAllText(@"C:\temp\usb.xml", "<plist><dict><key>product_id</key><string>0x4711</string><key>vendor_id</key><string>0x0815  (Vendor)</string>" +
                     "<key>Media</key><array><dict><key>volumes</key><array><dict><key>_name</key><string>SD_TCOS</string></dict></array></dict></array></dict></plist>");
                 string plist = @"Z:\tg\ifd_tsecscv3.bundle\Contents\Info.plist";
@@ -173,6 +174,12 @@ namespace Tests.libSmartCard
                 {
                     DataGridView dgv = User.Find<DataGridView>(frm, "dgvDrives");
                     typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dgv, new object[] { new DataGridViewCellEventArgs(0, 0) });
+                    File.Delete(@"C:\temp\usb.xml");
+                    ToolStripItem refresh = (ToolStripItem)typeof(frmMacIfdInstaller).GetField("toolStripButton1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frm);
+                    ToolStripItem save = (ToolStripItem)typeof(frmMacIfdInstaller).GetField("toolStripButton3", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frm);
+                    refresh.PerformClick();
+                    Assert.Equal(0, dgv.Rows.Count);
+                    Assert.False(save.Enabled);
                 }
                 XmlDocument x = new XmlDocument();
                 x.Load(plist);

@@ -15,7 +15,8 @@ namespace Tests.libSmartCard
         {
             ReaderSelectMenu menu = new ReaderSelectMenu(new CardFactory());
             string chosen = null;
-            menu.ReaderChanged += (s, e) => chosen = e.Reader;
+            int count = 0;
+            menu.ReaderChanged += (s, e) => { chosen = e.Reader; count++; };
             Assert.Equal("Kartenleser", menu.Text);
 
             Assert.Equal(StandIn.Reader, menu.SelectFirstNoEvent());
@@ -29,8 +30,10 @@ namespace Tests.libSmartCard
             Assert.False(empty.Enabled);
             Assert.Equal("Im Leser steckt keine Karte oder keine TCOS-Karte.", empty.ToolTipText);
 
+            menu.updateItems();
             card.PerformClick();
             Assert.Equal(StandIn.Reader, chosen);
+            Assert.Equal(1, count);
             chosen = null;
             menu.SelectFirst();
             Assert.Equal(StandIn.Reader, chosen);

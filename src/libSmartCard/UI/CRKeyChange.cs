@@ -94,7 +94,11 @@ namespace libSmartCard.UI
 			}
 			else if(e.KeyChar == 8 && this.sbCRKeyTextbox.Length > 0)
 			{
-				this.sbCRKeyTextbox = sbCRKeyTextbox.Remove(sbCRKeyTextbox.Length-1, 1);
+				// The last digit goes, with the separator after it, and the box shows the rest.
+				string digits = this.sbCRKeyTextbox.ToString().Replace(" ", "").Replace("\n", "");
+				this.sbCRKeyTextbox = new StringBuilder(ReplaceByteValue(digits.Substring(0, digits.Length-1)));
+				rtb.Text = this.sbCRKeyTextbox.ToString();
+				rtb.SelectionStart = rtb.Text.Length;
 			}
 
 			e.Handled = true;
@@ -230,7 +234,11 @@ namespace libSmartCard.UI
 			}
 			else if(e.KeyChar == 8 && this.sbCRKeyTextbox2.Length > 0)
 			{
-				this.sbCRKeyTextbox2 = sbCRKeyTextbox2.Remove(sbCRKeyTextbox2.Length-1, 1);
+				// The last digit goes, with the separator after it, and the box shows the rest.
+				string digits = this.sbCRKeyTextbox2.ToString().Replace(" ", "").Replace("\n", "");
+				this.sbCRKeyTextbox2 = new StringBuilder(ReplaceByteValue(digits.Substring(0, digits.Length-1)));
+				rtb.Text = this.sbCRKeyTextbox2.ToString();
+				rtb.SelectionStart = rtb.Text.Length;
 			}
 			e.Handled = true;
 			this.rtbCR2.KeyPress += new KeyPressEventHandler(rtbCR2_KeyPress);

@@ -33,6 +33,16 @@ namespace libSmartCard.UI
         }
         private string CurrentReader = "";
 
+        /// <summary>
+        /// The factory lets go of the button when the button goes.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                myFactory.ReaderChanged -= OnReaderChange;
+            base.Dispose(disposing);
+        }
+
         protected override void OnDropDownShow(EventArgs e)
         {
             List<ReaderListItem> myReaderList = null;
@@ -44,7 +54,8 @@ namespace libSmartCard.UI
             {
                 // After a listing failure the list stays null, so the menu falls back to the "no
                 // reader" entry.
-                new frmSmartcardException(ex).ShowDialog();
+                using (frmSmartcardException frm = new frmSmartcardException(ex))
+                    frm.ShowDialog();
             }
             // The menu is rebuilt on every opening, so it reflects readers attached since the last
             // time.

@@ -177,12 +177,18 @@ namespace libSmartCard.UI
                     {
                         throw new SmartCardException("ReaderSelectMenu", "myFactory is null");
                     }
+                    // The new factory is followed like the one handed to the constructor.
+                    if (! libPCSC.HelperClass.IsRunningOnMono()) //UI will crash on MacOS
+                    {
+                        this.myFactory.ReaderChanged += new System.EventHandler<libPCSC.ReaderChangedArgs>(onReaderChange);
+                    }
                     lReader = this.myFactory.ListReaders();
                     libPCSC.HelperClass.DebugMac("finally list readers");
                 }
                 catch (SmartCardException ex)
                 {
-                    new frmSmartcardException(ex).ShowDialog();
+                    using (frmSmartcardException frm = new frmSmartcardException(ex))
+                        frm.ShowDialog();
                 }
             }
             // Old items go first, so the list shows only this read.
@@ -330,10 +336,12 @@ namespace libSmartCard.UI
         public void updateItems()
         {
             // Refreshes text, image and state of the items already in the list from their tags. It
-            // adds no readers.
+            // adds no readers; the placeholder without a Tag stays as it is.
             foreach (System.Windows.Forms.ToolStripMenuItem mnu in this.DropDownItems)
             {
                 ReaderListItem item = mnu.Tag as ReaderListItem;
+                if (item == null)
+                    continue;
                 if (item.IsEmpty)
                 {
                     mnu.Text = item.ReaderName + " | " + myLanguage.getOrNot("ReaderEmpty");
@@ -343,6 +351,8 @@ namespace libSmartCard.UI
                     mnu.Text = item.ReaderName + " | " + item.ATRasString;
                 }
 
+                // OnDropDownShow attached the handler already; it is attached once.
+                mnu.Click -= new EventHandler(onReaderSelect);
                 mnu.Click += new EventHandler(onReaderSelect);
                 mnu.Enabled = item.IsAvailable;
                 mnu.Image = images.Card_terminal;

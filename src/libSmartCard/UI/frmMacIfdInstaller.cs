@@ -96,6 +96,8 @@ namespace libSmartCard.UI
                 x.XmlResolver = null;
                 // Read Output to XML object
                 x.Load(proc.StandardOutput);
+                proc.WaitForExit();
+                proc.Dispose();
                 // search for Volume name
                 XmlNode n = x.SelectSingleNode("//*[text()[contains(.," + XPathLiteral(d.VolumeLabel) + ")]]");
                 
@@ -121,12 +123,12 @@ namespace libSmartCard.UI
             {
                 XmlDocument x = new XmlDocument();
                 x.XmlResolver = null;
-                // Read exported USB device list to XML object
-                x.Load(@"C:\temp\usb.xml");
-                // search for the card device name
-                XmlNode n = x.SelectSingleNode("//*[text()[contains(.,'" + "SD_TCOS" + "')]]");
                 try
                 {
+                    // Read exported USB device list to XML object; without it no drive is listed
+                    x.Load(@"C:\temp\usb.xml");
+                    // search for the card device name
+                    XmlNode n = x.SelectSingleNode("//*[text()[contains(.,'" + "SD_TCOS" + "')]]");
                     // select Product id
                     i[1] = n.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode.SelectSingleNode("./key[text()[contains(.,'product_id')]]").NextSibling.InnerText;
                     // select vendor id
@@ -144,8 +146,10 @@ namespace libSmartCard.UI
 
         private void check()
         {
-            // Rows are rebuilt on every check, so earlier green or red marks are lost.
+            // Rows are rebuilt on every check, so earlier green or red marks and the entered row
+            // are lost.
             dgvDrives.Rows.Clear();
+            col = row = -1;
             if ((RunningPlatform() == Platform.MacOS) && !Directory.Exists("/usr/local/libexec/SmartCardServices/drivers/ifd_tsecscv3.bundle"))
             {
                 // Once removed, the handler is not added back by a later check(). Removing a
@@ -188,12 +192,9 @@ namespace libSmartCard.UI
                         }
                     }
                 }
-                // toolStripButton3 starts disabled and is enabled only once at least one row
+                // toolStripButton3 starts disabled and is enabled only while at least one row
                 // exists.
-                if (dgvDrives.Rows.Count > 0)
-                {
-                    toolStripButton3.Enabled = true;
-                }
+                toolStripButton3.Enabled = dgvDrives.Rows.Count > 0;
             }
             dgvDrives.AutoResizeColumns();
             dgvDrives.AutoResizeRows(DataGridViewAutoSizeRowsMode.DisplayedCells);
@@ -346,6 +347,7 @@ namespace libSmartCard.UI
                     writerSettings.CheckCharacters = true;
                     writerSettings.ConformanceLevel = ConformanceLevel.Document;
                     writerSettings.Indent = true; //--Indentation occurs
+                    writerSettings.CloseOutput = true;
 
                     using (XmlWriter writer = XmlWriter.Create(fs, writerSettings))
                     {
