@@ -60,7 +60,10 @@ namespace Tests.libSmartCard
         [Fact]
         public void BuildsTheCSPFilesAndItsContainers()
         {
+            card.SelectApplicationbyAppID(CSP.AIDCSP);
+            card.deleteFile("8080");
             Assert.True(CSP.cleanUp(card));
+            Assert.True(card.SelectFilebyID("8080").Success);
             Assert.Equal(new[] { "cardid", "cardcf", "cardapps", "cmapfile" }, CSP.ListCSPFiles(card));
             card.SelectFilebyID(CSP.CARDID);
             Assert.Equal(HelperClass.HexStringToByte("001004350000000000000089490100001234567890"), card.readBinaryFile().Response);
@@ -182,6 +185,11 @@ namespace Tests.libSmartCard
             "<Pin id=\"81\" name=\"PIN.NKS\" minlen=\"6\" maxlen=\"8\" resetbycr=\"06\" />" +
             "<CRKey id=\"06\" keylen=\"24\" name=\"CR.NKS\" keydfile=\"0013\" keyfile=\"0015\" />" +
             "</Product>" +
+            "<Product aid=\"D2760000030C01\" tcos=\"3\" minor=\"0\" name=\"SIG\">" +
+            "<Pin id=\"01\" name=\"PIN.SIG\" minlen=\"6\" maxlen=\"8\" resetby=\"02\" />" +
+            "<Pin id=\"02\" name=\"PUK.SIG\" minlen=\"8\" maxlen=\"8\" pukfile=\"0002\" />" +
+            "<Pin id=\"03\" name=\"PIN.X\" minlen=\"6\" maxlen=\"8\" resetby=\"09\" />" +
+            "</Product>" +
             "</products>";
 
         private static DataSet data()
@@ -210,6 +218,10 @@ namespace Tests.libSmartCard
             Assert.Equal("00000", nks.Pins[0].NullPin);
             Assert.Same(nks.GlobalCRKeys[0], nks.getCRKeyInfoByKeyId("06"));
             Assert.Empty(new GlobalPins(data(), new[] { new Applications("D2760000030102", "NKS") }, 3, 0).Pins);
+
+            GlobalPins both = new GlobalPins(data(), new[] { new Applications("D27600014601", "HBA"), new Applications("D2760000030C01", "SIG") }, 3, 0);
+            Assert.Equal("PUK.SIG", both.Pins[2].ResetbyName);
+            Assert.Equal("", both.Pins[4].ResetbyName);
         }
     }
 

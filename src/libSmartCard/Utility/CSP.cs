@@ -105,8 +105,9 @@ namespace libSmartCard.Utility
                         // Eight-byte payload wrapped into a 13-byte file (8 data + 5 header).
                         myCard.writeBinaryFile(createCSPFile(new byte[]{0x6D,0x73,0x63,0x70,0x00,0x00,0x00,0x00},4,0x35));
                     }
-                    // 5. create virtual file
-                    if ((myCard.deleteFile("8080").Success) && (myCard.createFile(new FCP_TCOS3(0x0005, 0x8080, 0, LifeCycleStatus.OperationalActivated, InternalFileType.DataFile, false, false, ACL.Certificate_TCOS3)).Success))
+                    // 5. create virtual file (an old one is deleted first, a card may have none)
+                    myCard.deleteFile("8080");
+                    if ((myCard.createFile(new FCP_TCOS3(0x0005, 0x8080, 0, LifeCycleStatus.OperationalActivated, InternalFileType.DataFile, false, false, ACL.Certificate_TCOS3)).Success))
                     {
                         // A null payload yields only the 5-byte header with length 0.
                         myCard.writeBinaryFile(createCSPFile(null, 8, 0xBD));
@@ -230,12 +231,12 @@ namespace libSmartCard.Utility
 
         /// <summary>
         /// Returns every CSP file except the four structural ones, which cleanUp rebuilds and must
-        /// not be deleted individually. Throws if ListCSPFiles returns null.
+        /// not be deleted individually. Empty if ListCSPFiles returns null.
         /// </summary>
         public static string[] ListDeleteableCSPFiles(SmartCard myCard)
         {
             List<String> arrFiles = new List<string>();
-            arrFiles.AddRange(ListCSPFiles(myCard));
+            arrFiles.AddRange(ListCSPFiles(myCard) ?? new string[0]);
             // Names must match the strings produced by ListCSPFiles exactly.
             arrFiles.Remove("cardid");
             arrFiles.Remove("cardcf");

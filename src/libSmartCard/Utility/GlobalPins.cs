@@ -110,7 +110,8 @@ namespace libSmartCard.Utility
 										// ResetBy loop below can overwrite it when ResetBy is also
 										// set.
 										PI.StaticResetPUK = Boolean.Parse(pinRow["staticReset"].ToString());
-										PI.ResetbyName = "PUK";
+										if (PI.StaticResetPUK)
+											PI.ResetbyName = "PUK";
 									 }
                                      if (pinRow.Table.Columns.Contains("pukfile") && pinRow["pukfile"] != System.DBNull.Value)
                                          PI.PukFile = (String)pinRow["pukfile"];
@@ -157,13 +158,15 @@ namespace libSmartCard.Utility
 							foreach (PinInfo pinTemp in Pins)
 							{
 								// This runs over all pins collected so far, so earlier products'
-								// pins are resolved again. An ID with no matching entry makes the
-								// lookup return null and throws.
-								if (pinTemp.ResetBy != "")
-									pinTemp.ResetbyName = getPinInfoByPinId(pinTemp.ResetBy).Name;
+								// pins are resolved again, in their own application first. An ID
+								// with no matching entry leaves the name as it is.
+								PinInfo resetPin = Pins.Find(p => p.ID == pinTemp.ResetBy && p.AID == pinTemp.AID) ?? getPinInfoByPinId(pinTemp.ResetBy);
+								if (pinTemp.ResetBy != "" && resetPin != null)
+									pinTemp.ResetbyName = resetPin.Name;
 
-								if (pinTemp.ResetByCR != "")
-									pinTemp.ResetbyCRName = getCRKeyInfoByKeyId(pinTemp.ResetByCR).Name;
+								CRKeyInfo resetKey = getCRKeyInfoByKeyId(pinTemp.ResetByCR);
+								if (pinTemp.ResetByCR != "" && resetKey != null)
+									pinTemp.ResetbyCRName = resetKey.Name;
 							}
 						}
 					}

@@ -373,7 +373,8 @@ namespace libSmartCard.Utility
                 }
                 catch (SmartCardException)
                 {
-                    // A card error is logged but success stays true, so the script goes on.
+                    // A card error is logged and stops the script.
+                    success = false;
                     addOutput(this, new SmartAPDUEventArgs("Bearbeitung abgebrochen !", OutputType.CommandError));
                 }
             }
