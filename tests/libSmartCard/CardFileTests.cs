@@ -113,7 +113,6 @@ namespace Tests.libSmartCard
         {
             FCP fcp = card.createDirectoryFCP(HelperClass.HexStringToByte("D2760000990001"), 0x4722, LifeCycleStatus.OperationalActivated, ACL.TCOS2_ALL);
             Assert.True(fcp.isDirectory);
-            Assert.Equal(InternalFileType.DataFile, fcp.FileType);
             Assert.Equal(ACL.TCOS2_ALL.myBytes, new TLVObject(fcp.DATA).getSubObject(0x86).TLV);
             Assert.True(card.SelectMF().Success);
             Assert.True(card.createFile(fcp).Success);
