@@ -207,6 +207,14 @@ namespace HBASMC
                     break;
             }
         }
+        /// <summary>
+        /// Warning once only one try remains, for example "1/3", and Locked at 0.
+        /// </summary>
+        static pinstate stateOf(int iRetryCount)
+        {
+            return iRetryCount > 1 ? pinstate.OK : iRetryCount > 0 ? pinstate.Warning : pinstate.Locked;
+        }
+
         void setPukInfo(string text, pinstate p)
         {
             myPukInfo.Text = text;
@@ -265,16 +273,14 @@ namespace HBASMC
                     myPukInfo.Visible = true;
                     if (SD_PukStatus.Found)
                     {
-                        // The PUK counter is shown out of 10 and the PIN counter out of 3. Both go
-                        // to Warning once only one try remains, for example "1/3", and to Locked
-                        // at 0.
-                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", SD_PukStatus.RetryCount > 1 ? pinstate.OK : SD_PukStatus.RetryCount > 0 ? pinstate.Warning : pinstate.Locked);
+                        // The PUK counter is shown out of 10 and the PIN counter out of 3.
+                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", stateOf(SD_PukStatus.RetryCount));
                         myPukInfo.Visible = true;
                     } else
                     {
                         myPukInfo.Visible = false;
                     };
-                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", SD_PinStatus.RetryCount > 1 ? pinstate.OK : SD_PinStatus.RetryCount > 0 ? pinstate.Warning : pinstate.Locked);
+                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", stateOf(SD_PinStatus.RetryCount));
                 }
                       
             }
@@ -295,14 +301,14 @@ namespace HBASMC
                     if (SD_PukStatus.Found)
                     {
                         myPukInfo.Visible = true;
-                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", SD_PukStatus.RetryCount > 1 ? pinstate.OK : SD_PukStatus.RetryCount > 0 ? pinstate.Warning : pinstate.Locked);
+                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", stateOf(SD_PukStatus.RetryCount));
                     }
                     else
                     {
                         myPukInfo.Visible = false;
                     }
 
-                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", SD_PinStatus.RetryCount > 1 ? pinstate.OK : SD_PinStatus.RetryCount > 0 ? pinstate.Warning : pinstate.Locked);
+                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", stateOf(SD_PinStatus.RetryCount));
                 }
                 
             }

@@ -107,7 +107,7 @@ namespace libSmartCard.Utility
                     }
                     // 5. create virtual file (an old one is deleted first, a card may have none)
                     myCard.deleteFile("8080");
-                    if ((myCard.createFile(new FCP_TCOS3(0x0005, 0x8080, 0, LifeCycleStatus.OperationalActivated, InternalFileType.DataFile, false, false, ACL.Certificate_TCOS3)).Success))
+                    if (myCard.createFile(new FCP_TCOS3(0x0005, 0x8080, 0, LifeCycleStatus.OperationalActivated, InternalFileType.DataFile, false, false, ACL.Certificate_TCOS3)).Success)
                     {
                         // A null payload yields only the 5-byte header with length 0.
                         myCard.writeBinaryFile(createCSPFile(null, 8, 0xBD));
