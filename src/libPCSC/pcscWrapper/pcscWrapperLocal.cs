@@ -13,8 +13,6 @@ namespace libPCSC.pcscWrapper
     /// </summary>
     public class pcscWrapperLocal : IpcscWrapper
     {
-        private const uint SCARD_E_TIMEOUT = 0x8010000A;
-        private const uint SCARD_E_NO_READERS_AVAILABLE = 0x8010002E;
         private const string PnPNotification = @"\\?PnP?\Notification";
 
         /// <summary>
@@ -171,7 +169,7 @@ namespace libPCSC.pcscWrapper
                     result = rc(PCSCLite.SCardListReaders(hContext, null, bReaders, ref cch));
                     if (bReaders == null && result == Result.Ok) bReaders = new byte[(int)cch];
                 }
-                if (result == (nuint)SCARD_E_NO_READERS_AVAILABLE)
+                if (result == (nuint)(uint)PCSC_RETURN.SCARD_E_NO_READERS_AVAILABLE)
                     return null;
                 check(result, "SCardListReaders");
             }
@@ -310,7 +308,7 @@ namespace libPCSC.pcscWrapper
                         return null;
                 uint[] newStates = (uint[])oldStates.Clone();
                 nuint result = getStatusChange(hContext, 1000, sReaders.ToArray(), newStates, atrs);
-                if (result == (nuint)SCARD_E_TIMEOUT)
+                if (result == (nuint)(uint)PCSC_RETURN.SCARD_E_TIMEOUT)
                     continue;
                 if (result != Result.Ok)
                     return null;

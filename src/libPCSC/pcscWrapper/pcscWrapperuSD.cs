@@ -44,7 +44,7 @@ namespace libPCSC.pcscWrapper
         }
         public pcscWrapperuSD(microSdConfiguration tc)
         {
-            myLogger = new libPCSC.pcscLogging();
+            myLogger = new pcscLogging();
             myConfig = tc;
         }
 
@@ -195,7 +195,7 @@ namespace libPCSC.pcscWrapper
                 // The file is opened without system caching and with write-through so every write
                 // reaches the card itself; unbuffered I/O needs whole-sector transfers, which is
                 // why a full BLOCK_SIZE buffer is always written.
-                FileStream fs = new FileStream(sFile, FileMode.Open, FileAccess.Write, FileShare.Write, 512, FileOptions.WriteThrough | FILE_FLAG_NO_BUFFERING);
+                FileStream fs = new FileStream(sFile, FileMode.Open, FileAccess.Write, FileShare.Write, BLOCK_SIZE, FileOptions.WriteThrough | FILE_FLAG_NO_BUFFERING);
                 fs.Write(bTemp, 0, bTemp.Length);
                 fs.Flush();
                 fs.Close();
@@ -207,7 +207,7 @@ namespace libPCSC.pcscWrapper
         {
             try
             {
-                FileStream fs = new FileStream(sFile, FileMode.Open, FileAccess.Read, FileShare.Read, 512, FileOptions.WriteThrough | FILE_FLAG_NO_BUFFERING);
+                FileStream fs = new FileStream(sFile, FileMode.Open, FileAccess.Read, FileShare.Read, BLOCK_SIZE, FileOptions.WriteThrough | FILE_FLAG_NO_BUFFERING);
                 myLogger.Log("Now i'm reading", LogLevel.Debug);
                 if (fs != null)
                 {
@@ -408,7 +408,7 @@ namespace libPCSC.pcscWrapper
             // matching structure is filled; for an unknown context or reader it comes back empty.
             if (HelperClass.IsRunningOnMono() && HelperClass.Is64BitRuntime())
             {
-                READERSTATE64 ret = new READERSTATE64() { };
+                READERSTATE64 ret = new READERSTATE64();
                 if ((hContext == myContextHandle) && (sReader == myConfig.MyName))
                 {
                     ret.dwCurrentState = ret.dwEventState = (uint)(updateCard() ? Status.SCARD_STATE.PRESENT : Status.SCARD_STATE.EMPTY);
@@ -421,7 +421,7 @@ namespace libPCSC.pcscWrapper
 
             else
             {
-                READERSTATE32 ret = new READERSTATE32() { };
+                READERSTATE32 ret = new READERSTATE32();
                 if ((hContext == myContextHandle) && (sReader == myConfig.MyName))
                 {
                     uint Stat = (uint)(updateCard() ? Status.SCARD_STATE.PRESENT : Status.SCARD_STATE.EMPTY);
@@ -439,8 +439,7 @@ namespace libPCSC.pcscWrapper
 
             if ((hContext == myContextHandle) && (sReader == myConfig.MyName))
             {
-                bool cardPresent = updateCard();
-                if (cardPresent == true)
+                if (updateCard())
                 {
                     // Connecting writes a status block whose fourth byte is 1; the result of this
                     // write is not checked, so Connect reports success whenever the card was
@@ -492,7 +491,7 @@ namespace libPCSC.pcscWrapper
             myLogger.Log("Data : ", Command, LogLevel.Debug);
             myLogger.LogAPDU(Command, true);
             byte[] response = null;
-            if (updateCard() == false)
+            if (!updateCard())
             {
                 return null;
             }
@@ -524,15 +523,15 @@ namespace libPCSC.pcscWrapper
             if (Ret == Result.Ok)
             {
                 myLogger.Log("Transmit[2] -> read", LogLevel.Debug);
-                byte[] tmpRespinse = readBlock(DataFile);
-                if (tmpRespinse == null)
+                byte[] tmpResponse = readBlock(DataFile);
+                if (tmpResponse == null)
                 {
                     return null;
                 }
                 // The card answers in the same frame: the length field includes its own two bytes,
                 // so 2 is subtracted. A header of 0x00 0x04 yields a 2-byte response, the smallest
                 // accepted.
-                int responseLength = (tmpRespinse[0] << 8) + tmpRespinse[1] - 2;
+                int responseLength = (tmpResponse[0] << 8) + tmpResponse[1] - 2;
                 // validity check (1)
                 if ((responseLength < 2)
                     || (responseLength > BLOCK_SIZE - 2))
@@ -540,7 +539,7 @@ namespace libPCSC.pcscWrapper
                     return null;
                 }
                 response = new byte[responseLength];
-                Array.Copy(tmpRespinse, 2, response, 0, response.Length);
+                Array.Copy(tmpResponse, 2, response, 0, response.Length);
             }
             myLogger.LogAPDU(response, false);
             myLogger.LogResult(ReturnValues.UIntRet(Ret));
