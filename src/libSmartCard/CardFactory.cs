@@ -420,7 +420,7 @@ namespace libSmartCard
 			}
 			catch (Exception)
 			{
-				throw new SmartCardException("Fehler bei ReaderEmpty", "", false); ;
+				throw new SmartCardException("Fehler bei ReaderEmpty", "", false);
 			}
 		}
 		/// <summary>
@@ -437,7 +437,7 @@ namespace libSmartCard
 			}
 			catch (Exception)
 			{
-				throw new SmartCardException("Fehler bei ReaderExists", "", false); ;
+				throw new SmartCardException("Fehler bei ReaderExists", "", false);
 			}
 		}
 
@@ -453,12 +453,12 @@ namespace libSmartCard
 			{
 				bool bAntwort = this.pcscWrapper.ReaderValidCard(this.iContext, sReader);
                 // The reader state is queried but the result does not affect the returned value.
-                var err = pcscWrapper.getReaderState(this.iContext, sReader); 
+                pcscWrapper.getReaderState(this.iContext, sReader);
 				return bAntwort;
 			}
 			catch (Exception)
 			{
-				throw new SmartCardException("Fehler bei ReaderEmpty", "", false); ;
+				throw new SmartCardException("Fehler bei ReaderEmpty", "", false);
 			}
 		}
 
@@ -511,18 +511,18 @@ namespace libSmartCard
                     if (bATR == null)
                         return null;
                     // This three-byte ATR is treated as TCOS4 directly, before any type scan.
-                    if (bATR.Length == 3 && bATR[0] == (byte)0x3B && bATR[1] == (byte)0x10 && bATR[2] == (byte)0x96)
+                    if (bATR.Length == 3 && bATR[0] == 0x3B && bATR[1] == 0x10 && bATR[2] == 0x96)
                     {
                         return new SmartCard_TCOS4(this.iContext, sReader, pcscWrapper.GetType());
                     }
 
                     // load all available SmartCard implementations
-                    Assembly ass = Assembly.GetExecutingAssembly();
+                    Assembly assembly = Assembly.GetExecutingAssembly();
                     // Every type in this assembly that derives directly from one of the listed
                     // card classes is asked through its static isValidCard(byte[]) whether it
                     // accepts the ATR. The first match in GetTypes order wins, so overlapping ATR
                     // checks depend on that order.
-                    Type[] list = ass.GetTypes();
+                    Type[] list = assembly.GetTypes();
                     SmartCard sc = null;
                     foreach (Type t in list)
                     {
@@ -625,12 +625,12 @@ namespace libSmartCard
 			// Returns true only for 13-byte ATRs of the form 3B 88 80 01 with 4C 47 at offset 5 or
 			// 6, or with FF FF at offsets 5 and 6. A null ATR gives false.
 			byte[] bATR = SmartCard.getATRBytes(Reader, this.pcscWrapper, this.iContext);
-			if (bATR != null && bATR.Length == (int)13)
+			if (bATR != null && bATR.Length == 13)
 			{
-				if ((((bATR[0] != (byte)0x3b) || (bATR[1] != (byte)0x88)) || ((bATR[2] != (byte)0x80) || (bATR[3] != (byte)0x01)) || ((bATR[5] != (byte)0x4c) || (bATR[6] != (byte)0x47))) && 
-                    (((bATR[0] != (byte)0x3b) || (bATR[1] != (byte)0x88)) || ((bATR[2] != (byte)0x80) || (bATR[3] != (byte)0x01)) || ((bATR[6] != (byte)0x4c) || (bATR[7] != (byte)0x47))))
+				if ((((bATR[0] != 0x3b) || (bATR[1] != 0x88)) || ((bATR[2] != 0x80) || (bATR[3] != 0x01)) || ((bATR[5] != 0x4c) || (bATR[6] != 0x47))) && 
+                    (((bATR[0] != 0x3b) || (bATR[1] != 0x88)) || ((bATR[2] != 0x80) || (bATR[3] != 0x01)) || ((bATR[6] != 0x4c) || (bATR[7] != 0x47))))
 				{
-					return (((bATR[0] == (byte)0x3b) && (bATR[1] == (byte)0x88)) && (((bATR[2] == (byte)0x80) && (bATR[3] == (byte)0x01)) && ((bATR[5] == (byte)0xff) && (bATR[6] == (byte)0xff))));
+					return (((bATR[0] == 0x3b) && (bATR[1] == 0x88)) && (((bATR[2] == 0x80) && (bATR[3] == 0x01)) && ((bATR[5] == 0xff) && (bATR[6] == 0xff))));
 				}
 				return true;
 			}
@@ -644,20 +644,20 @@ namespace libSmartCard
 		{
 			if ((bATR == null) || (bATR.Length < 2))
 			{
-				return (byte)0;
+				return 0;
 			}
 			if (bATR.Length == 13)
 			{
-				if ((((bATR[0] == (byte)0x3b) && (bATR[1] == (byte)0x88)) && ((bATR[2] == (byte)0x80) && (bATR[3] == (byte)0x01)) && ((bATR[5] == (byte)0x4c) && (bATR[6] == (byte)0x47))) || (((bATR[0] == (byte)0x3b) && 
-				(bATR[1] == (byte)0x88)) && ((bATR[2] == (byte)0x80) && (bATR[3] == (byte)0x01)) && ((bATR[6] == (byte)0x4c) && (bATR[7] == (byte)0x47))))
+				if ((((bATR[0] == 0x3b) && (bATR[1] == 0x88)) && ((bATR[2] == 0x80) && (bATR[3] == 0x01)) && ((bATR[5] == 0x4c) && (bATR[6] == 0x47))) || (((bATR[0] == 0x3b) && 
+				(bATR[1] == 0x88)) && ((bATR[2] == 0x80) && (bATR[3] == 0x01)) && ((bATR[6] == 0x4c) && (bATR[7] == 0x47))))
 				{
 					if (Manufacturer)
 					{
-						return (byte)5;
+						return 5;
 					}
 					else
 					{
-						return (byte)0xff;
+						return 0xff;
 					}
 				}
 			}
@@ -669,7 +669,7 @@ namespace libSmartCard
 			int iHistorical = bATR[1] & 15;
 			if (4 + iHistorical + 1 > bATR.Length)
 			{
-				return (byte)0;
+				return 0;
 			}
             int iOffset = bATR.Length - iHistorical - 1;
 
@@ -704,69 +704,69 @@ namespace libSmartCard
 		public static string getChipType(byte Manufacturer, byte Chiptype)
 		{
 			string end = "";
-			if (Manufacturer == (byte)4)
+			if (Manufacturer == 4)
 			{
 				end += "NXP ";
-				if (Chiptype == (byte)0xf)
+				if (Chiptype == 0xf)
 				{
 					end += "P5CD036";
 				}
-				if (Chiptype == (byte)0x11)
+				if (Chiptype == 0x11)
 				{
 					end += "P5CT072";
 				}
-				if (Chiptype == (byte)0x15)
+				if (Chiptype == 0x15)
 				{
 					end += "P5CD072";
 				}
 				// These two values are written in decimal, unlike the hex values around them.
-				if (Chiptype == (byte)40)
+				if (Chiptype == 40)
 				{
 					end += "P5CD080";
 				}
-				if (Chiptype == (byte)92)
+				if (Chiptype == 92)
 				{
 					end += "P8RF5016";
 				}
 			}
-			if (Manufacturer == (byte)5)
+			if (Manufacturer == 5)
 			{
 				end += "Infineon ";
-				if (Chiptype == (byte)20)
+				if (Chiptype == 20)
 				{
 					end += "SLE 66CX160S";
 				}
-				if (Chiptype == (byte)0x60)
+				if (Chiptype == 0x60)
 				{
 					end += "SLE 66CX320P";
 				}
-				if (Chiptype == (byte)0x6d)
+				if (Chiptype == 0x6d)
 				{
 					end += "SLE 66CX642P";
 				}
-				if (Chiptype == (byte)0x7b)
+				if (Chiptype == 0x7b)
 				{
 					end += "SLE 66CX322P";
 				}
-				if (Chiptype == (byte)0x89)
+				if (Chiptype == 0x89)
 				{
 					end += "SLE 66CLX641P";
 				}
-				if (Chiptype == (byte)0x8a)
+				if (Chiptype == 0x8a)
 				{
 					end += "SLE 66CLX640P";
 				}
-				if (Chiptype == (byte)0x91)
+				if (Chiptype == 0x91)
 				{
 					end += "SLE 66CX680PE";
 				}
 				// Chip values 0xFF and 160 map to the same name. 0xFF is also what the 13-byte
 				// pattern in the byte overload reports.
-				if (Chiptype == (byte)0xff)
+				if (Chiptype == 0xff)
 				{
 					end += "SLE 78CLX1440P";
 				}
-				if (Chiptype == (byte)160)
+				if (Chiptype == 160)
 				{
 					end += "SLE 78CLX1440P";
 				}

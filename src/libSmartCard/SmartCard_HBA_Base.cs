@@ -471,7 +471,7 @@ namespace libSmartCard
       // The card type is read once from the card and then cached in myCardType.
       if (myCardType == CARDTYPE_UNDEFINED)
       {
-        myCardType = getCardType((short)0x2F00);
+        myCardType = getCardType(0x2F00);
       }
 
       return myCardType;
@@ -493,31 +493,31 @@ namespace libSmartCard
 
       if (CardNumber.Substring(0, 10).Equals("8027600108"))
       {
-        return "elektronischer Arztausweis";
+        return AppIDs.HBA_eArzt;
       }
       if (CardNumber.Substring(0, 10).Equals("8027600109"))
       {
-        return "elektronischer Psychotherapeutenausweis";
+        return AppIDs.HBA_ePsycho;
       }
       if (CardNumber.Substring(0, 10).Equals("8027600110"))
       {
-        return "elektronischer Zahnarztausweis";
+        return AppIDs.HBA_eZahnarzt;
       }
       if (CardNumber.Substring(0, 10).Equals("8027600279"))
       {
-        return "Kassenzahnärztliche Bundesvereinigung Praxisausweis";
+        return AppIDs.SMC_ZahnPraxis;
       }
       if (CardNumber.Substring(0, 10).Equals("8027600173"))
       {
-        return "Institutionskarte";
+        return AppIDs.SMC_DKTIG;
       }
       if (CardNumber.Substring(0, 10).Equals("8027600271"))
       {
-        return "Kassenärztliche Bundesvereingung Praxisausweis";
+        return AppIDs.SMC_Praxis;
       }
       if (CardNumber.Substring(0, 10).Equals("8027688311"))
       {
-        return "SMC-B Testkarte";
+        return AppIDs.SMC_Test;
       }
 
       return CARDTYPE_UNKNOWN;
@@ -525,7 +525,7 @@ namespace libSmartCard
 
     /// <summary>
     /// PIN2 always gives "PUK". Otherwise the PIN name depends on the card type and on whether
-    /// AppID is "D27600006601".
+    /// AppID is AppIDs.SigG ("D27600006601").
     /// </summary>
     public string getPinName(string CardNumber, string AppID, bool PIN2)
     {
@@ -536,21 +536,21 @@ namespace libSmartCard
 
       switch (getHBACardType(CardNumber))
       {
-        case "elektronischer Arztausweis":
-        case "elektronischer Psychotherapeutenausweis":
-        case "elektronischer Zahnarztausweis":
+        case AppIDs.HBA_eArzt:
+        case AppIDs.HBA_ePsycho:
+        case AppIDs.HBA_eZahnarzt:
         // This label can never come back from getHBACardType, so this case is never reached from
         // it.
-        case "D27600014601":
-          if (AppID != "D27600006601")
+        case AppIDs.HBA:
+          if (AppID != AppIDs.SigG)
             return "PIN.CH";
           else
             return "PIN.QES";
-        case "Institutionskarte":
-        case "Kassenärztliche Bundesvereingung Praxisausweis":
-        case "Kassenzahnärztliche Bundesvereinigung Praxisausweis":
-        case "SMC-B Testkarte":
-          if (AppID != "D27600006601")
+        case AppIDs.SMC_DKTIG:
+        case AppIDs.SMC_Praxis:
+        case AppIDs.SMC_ZahnPraxis:
+        case AppIDs.SMC_Test:
+          if (AppID != AppIDs.SigG)
             return "PIN.SMC";
           else
             return "PIN.CONF";
@@ -588,7 +588,7 @@ namespace libSmartCard
     {
       BeginTransaction();
 
-      string throwaway = "Unknown Number";
+      string sCardNumber = "Unknown Number";
       try
       {
         if (SelectMF().Success)
@@ -607,7 +607,7 @@ namespace libSmartCard
                   string csd = libPCSC.HelperClass.HexValuesToHexString(obj.Value);
                   if (csd.Length > 0)
                   {
-                    throwaway = csd;
+                    sCardNumber = csd;
                   }
                 }
               }
@@ -620,7 +620,7 @@ namespace libSmartCard
         EndTransaction();
       }
 
-      return throwaway;
+      return sCardNumber;
     }
 
     protected override CardResponse getCardInfo(Types.CardInfo InfoByte)
@@ -657,7 +657,7 @@ namespace libSmartCard
       // Only the local ID 0x81 needs an application selected first. Which application depends on
       // the cached card type. A card type not cached yet falls into the else branch.
       if (bPWDID == 0x81)
-        if (myCardType == "Institutionskarte" || myCardType == "Kassenärztliche Bundesvereingung Praxisausweis" || myCardType == "SMC-B Testkarte" || myCardType == "Kassenzahnärztliche Bundesvereinigung Praxisausweis")
+        if (myCardType == AppIDs.SMC_DKTIG || myCardType == AppIDs.SMC_Praxis || myCardType == AppIDs.SMC_Test || myCardType == AppIDs.SMC_ZahnPraxis)
         {
           CardResponse sresult = SelectApplicationbyAppID("D27600014607");
           if (!sresult.Success)
@@ -668,7 +668,7 @@ namespace libSmartCard
         }
         else
         {
-          CardResponse sresult = SelectApplicationbyAppID("D27600006601");
+          CardResponse sresult = SelectApplicationbyAppID(AppIDs.SigG);
           if (!sresult.Success)
           {
             EndTransaction();
@@ -702,7 +702,7 @@ namespace libSmartCard
 
       SelectMF();
       if (bPWDID == 0x81)
-        if (myCardType == "Institutionskarte" || myCardType == "Kassenärztliche Bundesvereingung Praxisausweis" || myCardType == "SMC-B Testkarte" || myCardType == "Kassenzahnärztliche Bundesvereinigung Praxisausweis")
+        if (myCardType == AppIDs.SMC_DKTIG || myCardType == AppIDs.SMC_Praxis || myCardType == AppIDs.SMC_Test || myCardType == AppIDs.SMC_ZahnPraxis)
         {
           CardResponse sresult = SelectApplicationbyAppID("D27600014607");
           if (!sresult.Success)
@@ -714,7 +714,7 @@ namespace libSmartCard
         }
         else
         {
-          CardResponse sresult = SelectApplicationbyAppID("D27600006601");
+          CardResponse sresult = SelectApplicationbyAppID(AppIDs.SigG);
           if (!sresult.Success)
           {
             EndTransaction();
@@ -789,7 +789,7 @@ namespace libSmartCard
       // PIN 0x81 lives in its application, which is selected first (as in getPinStatus).
       if (bPWDID == 0x81)
       {
-        CardResponse sresult = SelectApplicationbyAppID(myCardType == "Institutionskarte" || myCardType == "Kassenärztliche Bundesvereingung Praxisausweis" || myCardType == "SMC-B Testkarte" || myCardType == "Kassenzahnärztliche Bundesvereinigung Praxisausweis" ? "D27600014607" : "D27600006601");
+        CardResponse sresult = SelectApplicationbyAppID(myCardType == AppIDs.SMC_DKTIG || myCardType == AppIDs.SMC_Praxis || myCardType == AppIDs.SMC_Test || myCardType == AppIDs.SMC_ZahnPraxis ? "D27600014607" : AppIDs.SigG);
         if (!sresult.Success)
         {
           EndTransaction();
@@ -956,7 +956,7 @@ namespace libSmartCard
 
       if (bPWDID == 0x81)
       {
-        if (myCardType == "Institutionskarte" || myCardType == "Kassenärztliche Bundesvereingung Praxisausweis" || myCardType == "SMC-B Testkarte" || myCardType == "Kassenzahnärztliche Bundesvereinigung Praxisausweis")
+        if (myCardType == AppIDs.SMC_DKTIG || myCardType == AppIDs.SMC_Praxis || myCardType == AppIDs.SMC_Test || myCardType == AppIDs.SMC_ZahnPraxis)
         {
           CardResponse sresult = SelectApplicationbyAppID("D27600014607");
           if (!sresult.Success)
@@ -967,7 +967,7 @@ namespace libSmartCard
         }
         else
         {
-          CardResponse sresult = SelectApplicationbyAppID("D27600006601");
+          CardResponse sresult = SelectApplicationbyAppID(AppIDs.SigG);
           if (!sresult.Success)
           {
             EndTransaction();

@@ -93,7 +93,7 @@ namespace libSmartCard
             {
                 // The last argument asks the card for exactly iCount random bytes; no data is sent
                 // with the command.
-                libPCSC.APDU APDU = new libPCSC.APDU((byte)0x00, (byte)INS.GET_CHALLENGE, (byte)0x00, (byte)0x00, null, iCount);
+                libPCSC.APDU APDU = new libPCSC.APDU(0x00, (byte)INS.GET_CHALLENGE, 0x00, 0x00, null, iCount);
                 libPCSC.RAPDU RAPDU = new libPCSC.RAPDU(this.pcscWrapper.Transmit(iCard, APDU.COMMAND, dwProtocol));
 
                 if (RAPDU.is9000)
@@ -116,7 +116,7 @@ namespace libSmartCard
         /// <returns>Card Type as a string</returns>
         public override string getCardType()
         {
-            return getCardType((short)0x2F00);
+            return getCardType(0x2F00);
         }
 
         /// <summary>
@@ -142,27 +142,27 @@ namespace libSmartCard
                 {
                     if (Apps[i].Name == "NKS V2.0")
                     {
-                        myCardType = "Netkey 2000";
+                        myCardType = AppIDs.Netkey2T;
                     }
                     else if (Apps[i].Name == "NKS V2.1")
                     {
-                        myCardType = "E4 NetKey";
+                        myCardType = AppIDs.E4NetKey;
                     }
                     else if (Apps[i].Name == "NKS V2.2")
                     {
-                        myCardType = "E4 NetKey V2";
+                        myCardType = AppIDs.E4NetKeyV2;
                     }
                     else if (Apps[i].Name == "NKS V3.0")
                     {
-                        myCardType = "NetKey 3.0";
+                        myCardType = AppIDs.NetKey30;
                     }
                     else if (Apps[i].Name == "NKS V3.1")
                     {
-                        myCardType = "Signature Card 2.0";
+                        myCardType = AppIDs.SignatureCard;
                     }
                     else if (Apps[i].Name == "TCKEY V1.0")
                     {
-                        myCardType = "IDKey 1.0";
+                        myCardType = AppIDs.IDKey1;
                     }
                 }
             }
@@ -242,7 +242,7 @@ namespace libSmartCard
             if (!Connected) throw SmartCardException.NotConnected("getCardInfo()");
             // This is a class 0x80 command, specific to this card family and not defined in ISO
             // 7816. The info selector goes in P1, and the card is asked to return data.
-            libPCSC.APDU APDU = new libPCSC.APDU((byte)0x80, (byte)INS.GET_CACHEINFO, (byte)InfoByte, (byte)0x00, null, true);
+            libPCSC.APDU APDU = new libPCSC.APDU(0x80, (byte)INS.GET_CACHEINFO, (byte)InfoByte, 0x00, null, true);
             libPCSC.RAPDU RAPDU = new libPCSC.RAPDU(this.pcscWrapper.Transmit(iCard, APDU.COMMAND, dwProtocol));
 
             if (RAPDU.is9000)
@@ -262,7 +262,7 @@ namespace libSmartCard
             if (!Connected) throw SmartCardException.NotConnected("ExternalAuthenticate()");
             // The key reference goes in P2 and P1 stays 0x00; the card is not asked to return
             // data.
-            libPCSC.APDU APDU = new libPCSC.APDU((byte)0x00, (byte)INS.EXTERNAL_AUTHENTICATE, (byte)0x00, bKeyID, bData, false);
+            libPCSC.APDU APDU = new libPCSC.APDU(0x00, (byte)INS.EXTERNAL_AUTHENTICATE, 0x00, bKeyID, bData, false);
             libPCSC.RAPDU RAPDU = new libPCSC.RAPDU(this.pcscWrapper.Transmit(iCard, APDU.COMMAND, dwProtocol));
             if (RAPDU.is9000)
                 return new CardResponse(APDU, (byte)INS.EXTERNAL_AUTHENTICATE, RAPDU.StatusWord, RAPDU.Response, "ExternalAuthenticate");
@@ -288,7 +288,7 @@ namespace libSmartCard
             // such as 80 01 AlgoID 84 01 KeyID.
             byte[] Data = new byte[]{KeyTag, 0x01, KeyID };
             if (bWithAlgoID == true) Data = new byte[] { 0x80, 0x01, AlgoID,KeyTag, 0x01, KeyID };
-            libPCSC.APDU APDU = new libPCSC.APDU((byte)0x00, (byte)INS.MSE, P1, P2, Data, false);
+            libPCSC.APDU APDU = new libPCSC.APDU(0x00, (byte)INS.MSE, P1, P2, Data, false);
             libPCSC.RAPDU RAPDU = new libPCSC.RAPDU(this.pcscWrapper.Transmit(iCard, APDU.COMMAND, dwProtocol));
             if (RAPDU.is9000)
                 return new CardResponse(APDU, (byte)INS.MSE, RAPDU.StatusWord, RAPDU.Response, "MSESet");
@@ -313,7 +313,7 @@ namespace libSmartCard
             if (MSE.Success == false) return MSE;
             // PSO with P1 0x80 and P2 0x84 runs the operation on bData under the environment just
             // set; the final true asks the card for response data.
-            libPCSC.APDU APDU = new libPCSC.APDU((byte)0x00, (byte)INS.PSO, 0x80, 0x84, bData, true); 
+            libPCSC.APDU APDU = new libPCSC.APDU(0x00, (byte)INS.PSO, 0x80, 0x84, bData, true); 
             libPCSC.RAPDU RAPDU = new libPCSC.RAPDU(this.pcscWrapper.Transmit(iCard, APDU.COMMAND, dwProtocol));
             if (RAPDU.is9000)
                 return new CardResponse(APDU, (byte)INS.PSO, RAPDU.StatusWord, RAPDU.Response, "SKCrypt");
@@ -336,9 +336,9 @@ namespace libSmartCard
             // Decryption uses PSO 80 86 and signing uses PSO 9E 9A. Both rely on a security
             // environment already set by the caller, since this method sends no MSE.
             if (bAsDecrypt == true )
-                  APDU = new libPCSC.APDU((byte)0x00, (byte)INS.PSO, 0x80, 0x86, bData, true); 
+                  APDU = new libPCSC.APDU(0x00, (byte)INS.PSO, 0x80, 0x86, bData, true); 
             else
-                  APDU = new libPCSC.APDU((byte)0x00, (byte)INS.PSO, 0x9E, 0x9A, bData, true); 
+                  APDU = new libPCSC.APDU(0x00, (byte)INS.PSO, 0x9E, 0x9A, bData, true); 
             libPCSC.RAPDU RAPDU = new libPCSC.RAPDU(this.pcscWrapper.Transmit(iCard, APDU.COMMAND, dwProtocol));
             if (RAPDU.is9000)
                 return new CardResponse(APDU, (byte)INS.PSO, RAPDU.StatusWord, RAPDU.Response, "SignData");
@@ -360,7 +360,7 @@ namespace libSmartCard
 
             // The algorithm and key are set under tag 0x83 before the PSO call; if this fails, the
             // MSE response is returned and no data is sent.
-            libPCSC.APDU APDU = new libPCSC.APDU((byte)0x00, (byte)INS.MSE, 0xc1, 0xB8, new byte[] { 0x80, 0x01, AlgoID, 0x83, 0x01, KeyID }, false);
+            libPCSC.APDU APDU = new libPCSC.APDU(0x00, (byte)INS.MSE, 0xc1, 0xB8, new byte[] { 0x80, 0x01, AlgoID, 0x83, 0x01, KeyID }, false);
             libPCSC.RAPDU RAPDU = new libPCSC.RAPDU(this.pcscWrapper.Transmit(iCard, APDU.COMMAND, dwProtocol));
             if (!RAPDU.is9000)
                 return new CardResponse(APDU, (byte)INS.MSE, RAPDU.StatusWord, RAPDU.Response, "MSE Set failed !", "DoDES3");
@@ -374,7 +374,7 @@ namespace libSmartCard
                 P2 = 0x80;
             }
 
-            APDU = new libPCSC.APDU((byte)0x00, (byte)INS.PSO, P1, P2, bData, true);
+            APDU = new libPCSC.APDU(0x00, (byte)INS.PSO, P1, P2, bData, true);
             RAPDU = new libPCSC.RAPDU(this.pcscWrapper.Transmit(iCard, APDU.COMMAND, dwProtocol));
             if (RAPDU.is9000)
                 return new CardResponse(APDU, (byte)INS.PSO, RAPDU.StatusWord, RAPDU.Response, "DoDES3");
@@ -434,7 +434,7 @@ namespace libSmartCard
             if (!Connected) throw SmartCardException.NotConnected("getPinStatus()");
             // A VERIFY with no data checks no PIN; the card only answers with a status word, from
             // which PinStatus_TCOS3 derives the remaining tries, so no retry counter is used up.
-            libPCSC.APDU APDU = new libPCSC.APDU((byte)0x00, (byte)INS.VERIFY, 0x00, bPWDID, null, false);
+            libPCSC.APDU APDU = new libPCSC.APDU(0x00, (byte)INS.VERIFY, 0x00, bPWDID, null, false);
             libPCSC.RAPDU RAPDU = new libPCSC.RAPDU(this.pcscWrapper.Transmit(iCard, APDU.COMMAND, dwProtocol));
             return new PinStatus_TCOS3(RAPDU.StatusWord);
         }

@@ -47,7 +47,7 @@ namespace libSmartCard
 				return -1;
 			if (myCardVersionInfo.Length < 11)
 				return -1;
-			return (int) myCardVersionInfo[9];
+			return myCardVersionInfo[9];
 		}
 		public	int		getMinorVersionCardInfo()
 		{
@@ -55,7 +55,7 @@ namespace libSmartCard
 				return -1;
 			if (myCardVersionInfo.Length < 11)
 				return -1;
-			return (int) myCardVersionInfo[10];
+			return myCardVersionInfo[10];
 		}
 		/// <summary>
 		/// An ATR version below 1 counts as unavailable. Card info is then read once and reused by
@@ -67,7 +67,7 @@ namespace libSmartCard
 			if (iVersion < 1)
 			{
 				if (myCardVersionInfo == null)
-					myCardVersionInfo = libSmartCard.SmartCard.getVersionCardInfo(sReader, pcscWrapper.GetType());
+					myCardVersionInfo = SmartCard.getVersionCardInfo(sReader, pcscWrapper.GetType());
 				iVersion = getMajorVersionCardInfo();
 			}
 			return iVersion;
@@ -78,7 +78,7 @@ namespace libSmartCard
 			if (iVersion < 1)
 			{
 				if (myCardVersionInfo == null)
-					myCardVersionInfo = libSmartCard.SmartCard.getVersionCardInfo(sReader, pcscWrapper.GetType());
+					myCardVersionInfo = SmartCard.getVersionCardInfo(sReader, pcscWrapper.GetType());
 				iVersion = getMinorVersionCardInfo();
 			}
 			return iVersion;
@@ -93,7 +93,7 @@ namespace libSmartCard
 			if (sChipType == "")
 			{
 				if (myCardVersionInfo == null)
-					myCardVersionInfo = libSmartCard.SmartCard.getVersionCardInfo(sReader, pcscWrapper.GetType());
+					myCardVersionInfo = SmartCard.getVersionCardInfo(sReader, pcscWrapper.GetType());
 				if (myCardVersionInfo != null)
 					sChipType = CardFactory.getChipType(myCardVersionInfo[0], myCardVersionInfo[1]);
 			}
@@ -111,7 +111,7 @@ namespace libSmartCard
 								 Types.InternalFileType FileType, 
 								 bool KeyData, 
 								 bool PasswordData, 
-								 libSmartCard.Types.ACL AcccessRules)
+								 Types.ACL AcccessRules)
 		{
 			return new Types.FCP_TCOS3(FileSize, FileID, ShortEF, LifeCycle, FileType, KeyData, PasswordData, AcccessRules);
 		}
@@ -274,7 +274,7 @@ namespace libSmartCard
 				throw SmartCardException.NotConnected("deleteFile()");
 			
 			// P1 = 2 deletes the file whose ID is passed as command data, whatever is selected.
-			APDU myAPDU = new APDU((byte)eAPDU_CLA.StandardCommand,(byte) eAPDU_INS.StandardCommand_DELETE_FILE,(byte)2,0,bFileID, false);			
+			APDU myAPDU = new APDU((byte)eAPDU_CLA.StandardCommand,(byte) eAPDU_INS.StandardCommand_DELETE_FILE,2,0,bFileID, false);			
 			RAPDU myRAPDU = new RAPDU(this.pcscWrapper.Transmit(iCard,myAPDU.COMMAND, dwProtocol)); 
 			if (myRAPDU.is9000)			
 				return new CardResponse((byte)eAPDU_INS.StandardCommand_DELETE_FILE, myRAPDU.StatusWord, myRAPDU.Response,"deleteFile");
@@ -347,15 +347,15 @@ namespace libSmartCard
 				return new CardResponse((byte)eAPDU_INS.StandardCommand_MSE,myRAPDU.StatusWord,myRAPDU.Response,"MSE Set failed !","DoDES3");	
 			// ISO 7816 PSO P1/P2: 86/80 enciphers the data, and 80/86 deciphers it back to plain
 			// data.
-			byte crtl1 = 0x80;
-			byte crtl2 = 0x86;
+			byte p1 = 0x80;
+			byte p2 = 0x86;
 			if (Encryption)
 			{
-				crtl1 = 0x86;
-				crtl2 = 0x80;
+				p1 = 0x86;
+				p2 = 0x80;
 			}
 
-			myAPDU = new APDU((byte)eAPDU_CLA.StandardCommand,(byte) eAPDU_INS.StandardCommand_Encrypt_Decrypt,crtl1,crtl2, bData, true);			
+			myAPDU = new APDU((byte)eAPDU_CLA.StandardCommand,(byte) eAPDU_INS.StandardCommand_Encrypt_Decrypt,p1,p2, bData, true);			
 			myRAPDU = new RAPDU(this.pcscWrapper.Transmit(iCard,myAPDU.COMMAND, dwProtocol)); 
 			if (myRAPDU.is9000)			
 				return new CardResponse((byte)eAPDU_INS.StandardCommand_Encrypt_Decrypt, myRAPDU.StatusWord, myRAPDU.Response,"DoDES3");
@@ -400,7 +400,7 @@ namespace libSmartCard
 			}
 			catch(Exception excp)
 			{
-				throw new libSmartCard.SmartCardException("ImportKeydata()", excp.Message, true);
+				throw new SmartCardException("ImportKeydata()", excp.Message, true);
 			}
 		}
 		/// <summary>
@@ -429,7 +429,7 @@ namespace libSmartCard
 			}
 			catch(Exception excp)
 			{
-				throw new libSmartCard.SmartCardException("ImportPublicKeyData()", excp.Message, true);
+				throw new SmartCardException("ImportPublicKeyData()", excp.Message, true);
 			}
 		}
 
@@ -442,14 +442,14 @@ namespace libSmartCard
 		/// </summary>
 		public override string getCardType()
 		{
-			return getCardType((short) 0x2F00); 
+			return getCardType(0x2F00);
 		}
 
 		public override string getCardType(short bFileID)
 		{
 			// A type already found is cached, and the applications are read again only while it is
 			// empty or undefined.
-			if (myCardType != "" && myCardType != libSmartCard.SmartCard.CARDTYPE_UNDEFINED)
+			if (myCardType != "" && myCardType != SmartCard.CARDTYPE_UNDEFINED)
 				return myCardType;
 			Applications[] myAppls = this.ListApplications(bFileID);
 			if (myAppls != null)
@@ -459,26 +459,26 @@ namespace libSmartCard
 				for (int i=0; i < myAppls.Length; i++)
 				{
 					if (myAppls[i].Name == "NKS V2.0")
-						myCardType = libSmartCard.AppIDs.Netkey2T;
+						myCardType = AppIDs.Netkey2T;
 					if (myAppls[i].Name == "NKS V2.1")
-						myCardType = libSmartCard.AppIDs.E4NetKey;
+						myCardType = AppIDs.E4NetKey;
 					if (myAppls[i].Name == "NKS V2.2")
-						myCardType = libSmartCard.AppIDs.E4NetKeyV2;
+						myCardType = AppIDs.E4NetKeyV2;
 					if (myAppls[i].Name == "NKS V3.0")	    
-						myCardType = libSmartCard.AppIDs.NetKey30;
+						myCardType = AppIDs.NetKey30;
 					if (myAppls[i].Name == "NKS V3.1")
-						myCardType = libSmartCard.AppIDs.SignatureCard;
+						myCardType = AppIDs.SignatureCard;
 					if (myAppls[i].Name == "TCKEY V1.0")
-						myCardType = libSmartCard.AppIDs.IDKey1;
+						myCardType = AppIDs.IDKey1;
 					if (myAppls[i].Name == "TCKEY V1.1")
-						myCardType = libSmartCard.AppIDs.IDLM4;
+						myCardType = AppIDs.IDLM4;
 						
 				}
 			}
 			// Only CARDTYPE_UNDEFINED becomes CARDTYPE_UNKNOWN. Any other value left unmatched is
 			// returned as it stands.
-			if (myCardType == libSmartCard.SmartCard.CARDTYPE_UNDEFINED)
-				myCardType = libSmartCard.SmartCard.CARDTYPE_UNKNOWN;
+			if (myCardType == SmartCard.CARDTYPE_UNDEFINED)
+				myCardType = SmartCard.CARDTYPE_UNKNOWN;
 			return myCardType;
 		}
 		public override string getCardNumber()
@@ -502,17 +502,16 @@ namespace libSmartCard
 				{
 					if (this.SelectFilebyID(bFileID).Success)
 					{
-						libSmartCard.CardResponse myRet = this.readBinaryFile();
+						CardResponse myRet = this.readBinaryFile();
 						if (myRet.Success)
 						{
 							Byte[] bData = myRet.Response;
 							if (bData != null)
 							{
-								libPCSC.TLVObject myTLVVersion = new libPCSC.TLVObject(bData);
-								if (myTLVVersion != null)
+								libPCSC.TLVObject myTLVNumber = new libPCSC.TLVObject(bData);
+								if (myTLVNumber != null)
 								{
-									string tmp;
-									tmp = libPCSC.HelperClass.HexValuesToHexString(myTLVVersion.Value);
+									string tmp = libPCSC.HelperClass.HexValuesToHexString(myTLVNumber.Value);
 									// The last hex character is dropped, so value text "123456789F"
 									// becomes "123456789".
 									if (tmp.Length > 0)

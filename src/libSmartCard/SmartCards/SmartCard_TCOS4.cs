@@ -74,7 +74,7 @@ namespace libSmartCard.SmartCards
                 for (int a = 0; a < apps.Length; a++)
                 {
                     if (apps[a].Name == "TCKEY V1.1")
-                        myCardType = "TCOS 4 IDLM";
+                        myCardType = AppIDs.IDLM4;
                 }
 
             // An undefined type becomes unknown once probed, so the card is not queried again for
