@@ -25,7 +25,7 @@ namespace libSmartCard.Types
         {
             if (this.EverAccess() || this.NeverAccess())
                 return ACUsageQualifiers.Invalid;
-            TLVObject condTLV = myTLV.getSubObject(0x95);
+            TLVObject condTLV = myTLV.getSubObject((byte)AccessTags.UsageQualifier);
             if (condTLV == null) return ACUsageQualifiers.Invalid;
             if (condTLV.Length != 1) return ACUsageQualifiers.Invalid;
 
@@ -35,11 +35,11 @@ namespace libSmartCard.Types
         {
             switch (myTLV.Tag)
             {
-                case 0x90:
+                case (byte)AccessTags.Always:
                     return ConditionType.EveryOne;
-                case 0x97:
+                case (byte)AccessTags.Never:
                     return ConditionType.Never;
-                case 0xA4:
+                case (byte)AccessTags.Authentication:
                     // Only A4 reads the qualifier; other tags with a 95 child still map by tag
                     // alone.
                     if (this.getQualifier() == ACUsageQualifiers.Password)
@@ -47,11 +47,11 @@ namespace libSmartCard.Types
                     if (this.getQualifier() == ACUsageQualifiers.Authentication)
                         return ConditionType.Authentication;
                     return ConditionType.NoCondition;
-                case 0xB8:
+                case (byte)AccessTags.SMEncryption:
                     return ConditionType.SM;
-                case 0xB4:
+                case (byte)AccessTags.SMMac:
                     return ConditionType.MAC;
-                case 0xB6:
+                case (byte)AccessTags.SMSignature:
                     return ConditionType.Signature;
                 default:
                     return ConditionType.NoCondition;
@@ -72,8 +72,8 @@ namespace libSmartCard.Types
             if (myTLV == null)
                 return false;
 
-            TLVObject usageQualifier = myTLV.getSubObject(0x95);
-            TLVObject usageData = myTLV.getSubObject(0x83);
+            TLVObject usageQualifier = myTLV.getSubObject((byte)AccessTags.UsageQualifier);
+            TLVObject usageData = myTLV.getSubObject((byte)AccessTags.Reference);
 
             if ((usageQualifier == null) || (usageData == null))
                 return false;
@@ -100,12 +100,12 @@ namespace libSmartCard.Types
         /// </summary>
         public bool NeverAccess()
         {
-            return (myTLV.Length == 0) && (myTLV.Tag == 0x97);
+            return (myTLV.Length == 0) && (myTLV.Tag == (byte)AccessTags.Never);
         }
 
         public bool EverAccess()
         {
-            return (myTLV.Length == 0) && (myTLV.Tag == 0x90);
+            return (myTLV.Length == 0) && (myTLV.Tag == (byte)AccessTags.Always);
         }
 
         public TLVObject getTLV()
@@ -125,19 +125,19 @@ namespace libSmartCard.Types
             if (t == null) return null;
             switch (t.Tag)
             {
-                case 0x90:
-                case 0x97:
-                case 0xA4:
-                case 0xB4:
-                case 0xB6:
-                case 0xB8:
+                case (byte)AccessTags.Always:
+                case (byte)AccessTags.Never:
+                case (byte)AccessTags.Authentication:
+                case (byte)AccessTags.SMMac:
+                case (byte)AccessTags.SMSignature:
+                case (byte)AccessTags.SMEncryption:
                     return new AccessCondition(t);
 
-                case 0xAF:
+                case (byte)AccessTags.LogicalAND:
                     return new ACLogcialAND(t);
-                case 0xA0:
+                case (byte)AccessTags.LogicalOR:
                     return new ACLogcialOR(t);
-                case 0xA7:
+                case (byte)AccessTags.LogicalNOT:
                     return new ACLogcialNOT(t);
                 default:
                     return null;

@@ -131,28 +131,28 @@ namespace libSmartCard.Types
         {
             if (bCommand.Length > 4) return false;
             int i = 0;
-            if ((aBytes & 8) != 0)
+            if ((aBytes & (byte)APDUBytes.CLA) != 0)
             {
                 if (!hasAPDUByte(APDUBytes.CLA)) return false;
                 if (bCommand.Length <= i) return false;
                 if (bCommand[i] != CLA) return false;
                 i += 1;
             }
-            if ((aBytes & 4) != 0)
+            if ((aBytes & (byte)APDUBytes.INS) != 0)
             {
                 if (!hasAPDUByte(APDUBytes.INS)) return false;
                 if (bCommand.Length <= i) return false;
                 if (bCommand[i] != INS) return false;
                 i += 1;
             }
-            if ((aBytes & 2) != 0)
+            if ((aBytes & (byte)APDUBytes.P1) != 0)
             {
                 if (!hasAPDUByte(APDUBytes.P1)) return false;
                 if (bCommand.Length <= i) return false;
                 if (bCommand[i] != P1) return false;
                 i += 1;
             }
-            if ((aBytes & 1) != 0)
+            if ((aBytes & (byte)APDUBytes.P2) != 0)
             {
                 if (!hasAPDUByte(APDUBytes.P2)) return false;
                 if (bCommand.Length <= i) return false;
@@ -164,7 +164,7 @@ namespace libSmartCard.Types
 
         private bool isBitMap()
         {
-            return Modes == 0x80;
+            return Modes == (byte)AccessTags.BitMap;
         }
         private bool hasAPDUByte(APDUBytes aByte)
         {

@@ -72,15 +72,15 @@ namespace libSmartCard.Types
             {
                 switch (aLevel1.Tag)
                 {
-                    case 0x90:
-                    case 0x97:
-                    case 0xA0:
-                    case 0xA4:
-                    case 0xA7:
-                    case 0xAF:
-                    case 0xB4:
-                    case 0xB6:
-                    case 0xb8:
+                    case (byte)AccessTags.Always:
+                    case (byte)AccessTags.Never:
+                    case (byte)AccessTags.LogicalOR:
+                    case (byte)AccessTags.Authentication:
+                    case (byte)AccessTags.LogicalNOT:
+                    case (byte)AccessTags.LogicalAND:
+                    case (byte)AccessTags.SMMac:
+                    case (byte)AccessTags.SMSignature:
+                    case (byte)AccessTags.SMEncryption:
                         if (rb == null) continue;
                         rb.Conditions.Add(AccessCondition.getConditionInterface(aLevel1));
                         notEmpty = true;
