@@ -69,7 +69,7 @@ namespace libSmartCard
 
         public override string getCardType()
         {
-            return getCardType((short)0x2F00);
+            return getCardType(0x2F00);
         }
 
         /// <summary>
