@@ -24,10 +24,10 @@ namespace libSmartCard.UI
 		{
 			get
 			{
-				return this.myPin;
+				return this.myKey;
 			}
 		}
-		private string myPin = "";
+		private string myKey = "";
 		/// <summary>
 		/// Buffers behind rtbCR and rtbCR2. Each box's Text is rebuilt from its buffer after every
 		/// accepted digit.
@@ -92,7 +92,7 @@ namespace libSmartCard.UI
 				rtb.SelectionStart = this.sbCRKeyTextbox.ToString().Length;
 				rtb.SelectionLength = 0;
 			}
-			else if(e.KeyChar == 8 && this.sbCRKeyTextbox.Length > 0)
+			else if(e.KeyChar == (char)Keys.Back && this.sbCRKeyTextbox.Length > 0)
 			{
 				// The last digit goes, with the separator after it, and the box shows the rest.
 				string digits = this.sbCRKeyTextbox.ToString().Replace(" ", "").Replace("\n", "");
@@ -165,14 +165,12 @@ namespace libSmartCard.UI
 			// passes.
 			if(this.checkReadyForAChange())
 			{
-				this.myPin = this.rtbCR.Text.Replace(" ", "").Replace("\n", "");
+				this.myKey = this.rtbCR.Text.Replace(" ", "").Replace("\n", "");
 			}
 		}
 
 		private void rtbCR_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			RichTextBox rtb = (RichTextBox)sender;
-
 			// Trims the buffer from its end. A trailing space goes together with the digit before
 			// it, so "01 " becomes "0" and "01 2" becomes "01 ".
 			if(e.KeyCode == Keys.Delete && this.sbCRKeyTextbox.Length > 0)
@@ -186,8 +184,6 @@ namespace libSmartCard.UI
 
 		private void rtbCR2_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			RichTextBox rtb = (RichTextBox)sender;
-
 			if(e.KeyCode == Keys.Delete && this.sbCRKeyTextbox2.Length > 0)
 			{
 				if(this.sbCRKeyTextbox2[this.sbCRKeyTextbox2.Length-1].ToString() == " ")
@@ -232,7 +228,7 @@ namespace libSmartCard.UI
 				rtb.SelectionStart = this.sbCRKeyTextbox2.ToString().Length;
 				rtb.SelectionLength = 0;
 			}
-			else if(e.KeyChar == 8 && this.sbCRKeyTextbox2.Length > 0)
+			else if(e.KeyChar == (char)Keys.Back && this.sbCRKeyTextbox2.Length > 0)
 			{
 				// The last digit goes, with the separator after it, and the box shows the rest.
 				string digits = this.sbCRKeyTextbox2.ToString().Replace(" ", "").Replace("\n", "");

@@ -64,13 +64,13 @@ namespace libSmartCard.UI
             {
                 foreach (ReaderListItem Item in myReaderList)
                 {
-                    System.Windows.Forms.ToolStripMenuItem tmp = new System.Windows.Forms.ToolStripMenuItem();
-                    tmp.Text = Item.ReaderName;
-                    tmp.Click += onReaderSelect;
-                    tmp.Image = images.Card_terminal;
+                    System.Windows.Forms.ToolStripMenuItem menuItem = new System.Windows.Forms.ToolStripMenuItem();
+                    menuItem.Text = Item.ReaderName;
+                    menuItem.Click += onReaderSelect;
+                    menuItem.Image = images.Card_terminal;
                     // Readers reported as empty are shown but cannot be picked.
-                    tmp.Enabled = !Item.IsEmpty;
-                    this.DropDownItems.Add(tmp);
+                    menuItem.Enabled = !Item.IsEmpty;
+                    this.DropDownItems.Add(menuItem);
                 }
             }
             else
@@ -80,12 +80,12 @@ namespace libSmartCard.UI
                 this.DropDownItems[0].Enabled = false;
             }
             // "Remote Reader" is always offered, even when listing failed.
-            System.Windows.Forms.ToolStripMenuItem mvi = new System.Windows.Forms.ToolStripMenuItem();
-            mvi.Text = "Remote Reader";
-            mvi.Click += onReaderSelect;
-            mvi.Image = images.Card_terminal;
-            mvi.Enabled = true;
-            this.DropDownItems.Add(mvi);
+            System.Windows.Forms.ToolStripMenuItem remoteItem = new System.Windows.Forms.ToolStripMenuItem();
+            remoteItem.Text = "Remote Reader";
+            remoteItem.Click += onReaderSelect;
+            remoteItem.Image = images.Card_terminal;
+            remoteItem.Enabled = true;
+            this.DropDownItems.Add(remoteItem);
             base.OnDropDownShow(e);
         }
 
@@ -93,12 +93,12 @@ namespace libSmartCard.UI
         {
             // A reader is identified only by its menu text, and picking the current one raises
             // nothing.
-            string tmp = ((System.Windows.Forms.ToolStripMenuItem)Sender).Text;
-            if (tmp == CurrentReader)
+            string sReader = ((System.Windows.Forms.ToolStripMenuItem)Sender).Text;
+            if (sReader == CurrentReader)
             {
                 return;//Is already selected.
             }
-            CurrentReader = tmp;
+            CurrentReader = sReader;
             if (ReaderChanged != null)
             {
                 ReaderChanged(this, new ReaderChangeArgs(CurrentReader));

@@ -83,7 +83,7 @@ namespace libSmartCard.UI
         {
             // [0] vendor ID, [1] product ID, [2] display name. An empty [0] means nothing was
             // found, and callers drop the drive.
-            string[] i = new string[3] {"","",""};
+            string[] sDevice = new string[3] {"","",""};
             if (RunningPlatform() == Platform.MacOS)
             {
                 // On MacOS load the SPUSBDataType
@@ -107,15 +107,15 @@ namespace libSmartCard.UI
                     // key element containing product_id must be found, with its value in the next
                     // sibling. If the label was not found, n is null and the catch returns the
                     // array with vendor ID still empty.
-                    i[1] = n.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode.SelectSingleNode("./key[text()[contains(.,'product_id')]]").NextSibling.InnerText;
-                    i[0] = n.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode.SelectSingleNode("./key[text()[contains(.,'vendor_id')]]").NextSibling.InnerText;
+                    sDevice[1] = n.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode.SelectSingleNode("./key[text()[contains(.,'product_id')]]").NextSibling.InnerText;
+                    sDevice[0] = n.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode.SelectSingleNode("./key[text()[contains(.,'vendor_id')]]").NextSibling.InnerText;
                     // The display name is the drive name when there is no label, otherwise e.g.
                     // "CARD (/Volumes/CARD)".
-                    i[2] = d.VolumeLabel == "" ? d.Name : d.VolumeLabel + " (" + d.Name + ")";
+                    sDevice[2] = d.VolumeLabel == "" ? d.Name : d.VolumeLabel + " (" + d.Name + ")";
                 }
                 catch (Exception)
                 {
-                    return i;
+                    return sDevice;
                 }
                 x = null;
             }
@@ -130,18 +130,18 @@ namespace libSmartCard.UI
                     // search for the card device name
                     XmlNode n = x.SelectSingleNode("//*[text()[contains(.,'" + "SD_TCOS" + "')]]");
                     // select Product id
-                    i[1] = n.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode.SelectSingleNode("./key[text()[contains(.,'product_id')]]").NextSibling.InnerText;
+                    sDevice[1] = n.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode.SelectSingleNode("./key[text()[contains(.,'product_id')]]").NextSibling.InnerText;
                     // select vendor id
-                    i[0] = n.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode.SelectSingleNode("./key[text()[contains(.,'vendor_id')]]").NextSibling.InnerText;
-                    i[2] = d.VolumeLabel == "" ? d.Name : d.VolumeLabel + " (" + d.Name + ")";
+                    sDevice[0] = n.ParentNode.ParentNode.ParentNode.ParentNode.ParentNode.SelectSingleNode("./key[text()[contains(.,'vendor_id')]]").NextSibling.InnerText;
+                    sDevice[2] = d.VolumeLabel == "" ? d.Name : d.VolumeLabel + " (" + d.Name + ")";
                 }
                 catch (Exception)
                 {
-                    return i;
+                    return sDevice;
                 }
                 x = null;
             }
-            return i;
+            return sDevice;
         }
 
         private void check()
@@ -167,27 +167,27 @@ namespace libSmartCard.UI
                 {
                     if (RunningPlatform() == Platform.MacOS)
                     {
-                        string[] i = getVIDandPID(d);
+                        string[] sDevice = getVIDandPID(d);
                         // Only drives whose vendor ID was found get a row. Tag keeps the whole
                         // array for the double-click handler.
-                        if (i[0] != "")
+                        if (sDevice[0] != "")
                         {
-                            dgvDrives.Rows.Add(new object[] { i[2], "vid: " + i[0] + " pid: " + i[1] });
-                            dgvDrives.Rows[dgvDrives.Rows.Count - 1].Tag = i;
+                            dgvDrives.Rows.Add(new object[] { sDevice[2], "vid: " + sDevice[0] + " pid: " + sDevice[1] });
+                            dgvDrives.Rows[dgvDrives.Rows.Count - 1].Tag = sDevice;
                         }
                     }
                     else
                     {
-                         string[] i=getVIDandPID(d);
-                        if (i[0] != "")
+                         string[] sDevice = getVIDandPID(d);
+                        if (sDevice[0] != "")
                         {
                             // Cloning RowTemplate keeps the designer row settings, such as the
                             // height of 40.
                             DataGridViewRow r = (DataGridViewRow)dgvDrives.RowTemplate.Clone();
                             r.CreateCells(dgvDrives);
-                            r.Cells[0].Value = i[2];
-                            r.Cells[1].Value = "vid: " + i[0] + " pid: " + i[1];
-                            r.Tag = i;
+                            r.Cells[0].Value = sDevice[2];
+                            r.Cells[1].Value = "vid: " + sDevice[0] + " pid: " + sDevice[1];
+                            r.Tag = sDevice;
                             dgvDrives.Rows.Add(r);
                         }
                     }
@@ -255,9 +255,9 @@ namespace libSmartCard.UI
                 #region MAC System
                 try
                 {
-                    string[] i = (string[])dgvDrives.Rows[e.RowIndex].Tag;
+                    string[] sDevice = (string[])dgvDrives.Rows[e.RowIndex].Tag;
 
-                    if (i[0] != "" && File.Exists("/usr/local/libexec/SmartCardServices/drivers/ifd_tsecscv3.bundle/Contents/Info.plist"))
+                    if (sDevice[0] != "" && File.Exists("/usr/local/libexec/SmartCardServices/drivers/ifd_tsecscv3.bundle/Contents/Info.plist"))
                     {
                         XmlDocument x = new XmlDocument();
                         x.XmlResolver = null;
@@ -269,8 +269,8 @@ namespace libSmartCard.UI
                         // Only the first six characters of each ID are written, e.g. "0x1234
                         // (Vendor)" becomes "0x1234". A shorter ID throws
                         // ArgumentOutOfRangeException, which the catch below shows on the red row.
-                        x.SelectSingleNode("//*[text()[contains(.,'ifdVendorID')]]").NextSibling.InnerText = i[0].Substring(0, 6);
-                        x.SelectSingleNode("//*[text()[contains(.,'ifdProductID')]]").NextSibling.InnerText = i[1].Substring(0, 6);
+                        x.SelectSingleNode("//*[text()[contains(.,'ifdVendorID')]]").NextSibling.InnerText = sDevice[0].Substring(0, 6);
+                        x.SelectSingleNode("//*[text()[contains(.,'ifdProductID')]]").NextSibling.InnerText = sDevice[1].Substring(0, 6);
 
                         fs.Seek(0, SeekOrigin.Begin);
                         fs.SetLength(0);
@@ -328,17 +328,17 @@ namespace libSmartCard.UI
             else
             {
                 #region Windows
-                string[] i = (string[])dgvDrives.Rows[e.RowIndex].Tag;
+                string[] sDevice = (string[])dgvDrives.Rows[e.RowIndex].Tag;
 
-                if (i[0] != "" && File.Exists(@"Z:\tg\ifd_tsecscv3.bundle\Contents\Info.plist"))
+                if (sDevice[0] != "" && File.Exists(@"Z:\tg\ifd_tsecscv3.bundle\Contents\Info.plist"))
                 {
                     XmlDocument x = new XmlDocument();
                     x.XmlResolver = null;
                     FileStream fs = new FileStream(@"Z:\tg\ifd_tsecscv3.bundle\Contents\Info.plist", FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
                     x.Load(fs);
 
-                    x.SelectSingleNode("//*[text()[contains(.,'ifdVendorID')]]").NextSibling.InnerText = i[0].Substring(0, 6);
-                    x.SelectSingleNode("//*[text()[contains(.,'ifdProductID')]]").NextSibling.InnerText = i[1].Substring(0, 6);
+                    x.SelectSingleNode("//*[text()[contains(.,'ifdVendorID')]]").NextSibling.InnerText = sDevice[0].Substring(0, 6);
+                    x.SelectSingleNode("//*[text()[contains(.,'ifdProductID')]]").NextSibling.InnerText = sDevice[1].Substring(0, 6);
 
                     fs.Seek(0, SeekOrigin.Begin);
                     fs.SetLength(0);
