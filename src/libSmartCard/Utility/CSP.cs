@@ -312,20 +312,20 @@ namespace libSmartCard.Utility
                     // Any "80xx" ID other than the three known ones is dropped from the list.
                     if (file.StartsWith("80"))
                     {
-                        if (file == "8003")
+                        if (file == CARDID)
                             erg.Add("cardid");
-                        else if (file == "8001")
+                        else if (file == CARDCF)
                             erg.Add("cardcf");
-                        else if (file == "8002")
+                        else if (file == CARDAPPS)
                             erg.Add("cardapps");
                     }
                     else if (file == "0001")
                         erg.Add("msoots");
-                    else if (file == "0002")
+                    else if (file == CMAPFILE)
                         erg.Add("cmapfile");
-                    else if (file == "0003")
+                    else if (file == MSCERTS)
                         erg.Add("mscerts");
-                    else if (file == "0004")
+                    else if (file == MSIGTF)
                         erg.Add("msigtf");
                     else if (file.StartsWith("11"))
                         erg.Add("kxc" + file.Substring(2));
@@ -365,19 +365,19 @@ namespace libSmartCard.Utility
                 {
                     string sfileId = "";
                     if (toDelete == "cardid")
-                        sfileId = "8003";
+                        sfileId = CARDID;
                     else if (toDelete == "cardcf")
-                        sfileId = "8001";
+                        sfileId = CARDCF;
                     else if (toDelete == "cardapps")
-                        sfileId = "8002";
+                        sfileId = CARDAPPS;
                     else if (toDelete == "msoots")
                         sfileId = "0001";
                     else if (toDelete == "cmapfile")
-                        sfileId = "0002";
+                        sfileId = CMAPFILE;
                     else if (toDelete == "mscerts")
-                        sfileId = "0003";
+                        sfileId = MSCERTS;
                     else if (toDelete == "msigtf")
-                        sfileId = "0004";
+                        sfileId = MSIGTF;
                     else if (toDelete.StartsWith("kxc")) //signature
                         sfileId = "11" + toDelete.Substring(3);
                     else if (toDelete.StartsWith("ksc")) //exchange
@@ -587,20 +587,20 @@ namespace libSmartCard.Utility
                 if (((CMapContent.Length - 5) % CMAP_SIZES) != 0)
                     return false;
 
-                int tempindex = 0;
+                int containerIndex = 0;
                 // Clears only the flags of record iIndex; an index past the end leaves the map
                 // unchanged but it is still written back.
                 contIndex = 5; // offset of first entry in CMAPFILE
                 do
                 {
                      // The loop stops at the first match, so the rest of the map is left as read.
-                     if (tempindex == iIndex)
+                     if (containerIndex == iIndex)
                      {
                          CMapContent[contIndex + CMAP_FLAGS] = 0x00; // clear CMAP flags of key container with given index
                          break;
                      }
                      contIndex += CMAP_SIZES;
-                     tempindex++;
+                     containerIndex++;
                 } while (contIndex < CMapContent.Length);
 
                 return myCard.writeBinaryFile(CMapContent).Success;
@@ -627,7 +627,7 @@ namespace libSmartCard.Utility
                 myCard.BeginTransaction();
                 // Only cards reporting exactly "IDKey 1.0" are reset; others return false without
                 // touching the file.
-                if (myCard.getCardType() != "IDKey 1.0")
+                if (myCard.getCardType() != AppIDs.IDKey1)
                     return false;
 
                 if (!myCard.SelectApplicationbyAppID(AIDCSP).Success)
@@ -708,16 +708,16 @@ namespace libSmartCard.Utility
                 if (((CMapContent.Length - 5) % CMAP_SIZES) != 0)
                     return -1;
 
-                int tempindex = 0;
+                int containerIndex = 0;
                 int offsetContent = 5; // offset of first entry in CMAPFILE
                 do
                 {
                     // Bit 0x01 of the flags byte marks a record as used; the first record with it
                     // clear is returned.
                     if ((CMapContent[offsetContent + CMAP_FLAGS] & 0x01) == 0) // search for free keypair entry
-                        return tempindex;
+                        return containerIndex;
                     offsetContent += CMAP_SIZES;
-                    tempindex++;
+                    containerIndex++;
                 }
                 while (offsetContent < CMapContent.Length);
                 return -1;
@@ -750,7 +750,7 @@ namespace libSmartCard.Utility
                 if (((CMapContent.Length - 5) % CMAP_SIZES) != 0)
                     return false;
 
-                int tempindex = 0;
+                int containerIndex = 0;
                 int contIndex = 5; // offset of first entry in CMAPFILE
                 do
                 {
@@ -759,10 +759,10 @@ namespace libSmartCard.Utility
                     if ((CMapContent[contIndex + CMAP_FLAGS] & 0x02) != 0) // clear default key generation flag 
                         CMapContent[contIndex + CMAP_FLAGS] -= 0x02;
                     // check for default ke
-                    if (tempindex == iIndex)
+                    if (containerIndex == iIndex)
                         CMapContent[contIndex + CMAP_FLAGS] += 0x02; // set flag	
                     contIndex += CMAP_SIZES;
-                    tempindex++;
+                    containerIndex++;
                 }
                 while (contIndex < CMapContent.Length);
                 return myCard.writeBinaryFile(CMapContent).Success;

@@ -519,7 +519,7 @@ namespace libSmartCard.Utility
                     (short)HelperClass.LoWord(0xC000),
                     0,
                     0,
-                    HelperClass.HexStringToByte("D2760000030102"),
+                    HelperClass.HexStringToByte(AppIDs.NetKey),
                     0x03,
                     HelperClass.StringToWHexValues(cardnumber +  "-DF02-C000"),
                     true
@@ -538,7 +538,7 @@ namespace libSmartCard.Utility
                     (short)HelperClass.LoWord(0x4331),
                     0,
                     0,
-                    HelperClass.HexStringToByte("D2760000030102"),
+                    HelperClass.HexStringToByte(AppIDs.NetKey),
                     0x01,
                     HelperClass.StringToWHexValues(cardnumber +  "-DF02-4331"),
                     true
@@ -557,7 +557,7 @@ namespace libSmartCard.Utility
                     (short)HelperClass.LoWord(0xC500),
                     0,
                     0,
-                    HelperClass.HexStringToByte("D2760000030102"),
+                    HelperClass.HexStringToByte(AppIDs.NetKey),
                     0x01,
                     HelperClass.StringToWHexValues(cardnumber +  "-DF02-C500"),
                     true
@@ -576,7 +576,7 @@ namespace libSmartCard.Utility
                     (short)HelperClass.LoWord(0x4371),
                     0,
                     0,
-                    HelperClass.HexStringToByte("D2760000030102"),
+                    HelperClass.HexStringToByte(AppIDs.NetKey),
                     0x01,
                     HelperClass.StringToWHexValues(cardnumber +  "-DF02-4371"),
                     true
@@ -595,7 +595,7 @@ namespace libSmartCard.Utility
                    (short)HelperClass.LoWord(0xC200),
                    0,
                    0,
-                   HelperClass.HexStringToByte("D2760000030102"),
+                   HelperClass.HexStringToByte(AppIDs.NetKey),
                    0x01,
                    HelperClass.StringToWHexValues(cardnumber +  "-DF02-C200"),
                    true
@@ -614,7 +614,7 @@ namespace libSmartCard.Utility
                     (short)HelperClass.LoWord(0x43B1),
                     0,
                     0,
-                    HelperClass.HexStringToByte("D2760000030102"),
+                    HelperClass.HexStringToByte(AppIDs.NetKey),
                     0x01,
                     HelperClass.StringToWHexValues(cardnumber +  "-DF02-43B1"),
                     true
@@ -633,7 +633,7 @@ namespace libSmartCard.Utility
                     (short)HelperClass.LoWord(0xC201),
                     0,
                     0,
-                    HelperClass.HexStringToByte("D2760000030102"),
+                    HelperClass.HexStringToByte(AppIDs.NetKey),
                     0x01,
                     HelperClass.StringToWHexValues(cardnumber +  "-DF02-C201"),
                     true
@@ -994,7 +994,7 @@ namespace libSmartCard.Utility
         public static List<TCOS_Secret> getSecrets()
         {
             List<TCOS_Secret> lResult = new List<TCOS_Secret>();
-            string AID = "D2760000030C01";
+            string AID = AppIDs.TCKey;
             // The secret IDs are 0x901 to 0x906. Secret i uses certificate record i in file C000
             // and public key record i in file 4531.
             Int16 SecretIDBase = 0x900;

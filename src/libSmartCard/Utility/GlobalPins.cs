@@ -46,12 +46,12 @@ namespace libSmartCard.Utility
 				{
                     // Missing tcos or minor columns read as 0, so such a row can match only a card
                     // that reports 0.
-                    Int32 TCSOVersion = 0;
+                    Int32 TCOSVersion = 0;
                     Int32 MinorVersion = 0;
                     String AID = "";
 					// Look for Known tags
                     if (pRow["tcos"] != System.DBNull.Value)
-                        TCSOVersion = Convert.ToInt32((String)pRow["tcos"]);
+                        TCOSVersion = Convert.ToInt32((String)pRow["tcos"]);
 
                     // The minor value is parsed as a string; a non-string or non-numeric cell
                     // throws.
@@ -62,13 +62,13 @@ namespace libSmartCard.Utility
                         AID = ((String)pRow["aid"]).ToUpper();
 
 					// Check if match wit file
-                    if (AID == myApp.AID.ToUpper() && TCSOVersion==TCOSMajorVersion)
+                    if (AID == myApp.AID.ToUpper() && TCOSVersion==TCOSMajorVersion)
 					{
 						// Special Test for TCOS2-Cards
 						// TCOS2-Cards doesn't have minor version flag
 						// TCOS1 Cards have nearly equaly apps
 						// => we say if not tcos3, then accept old cards
-                        if (MinorVersion == TCOSMinorVersion || TCSOVersion<3)
+                        if (MinorVersion == TCOSMinorVersion || TCOSVersion<3)
 						{
 							// Yeah this seems to be a product for this card read out all pins and 
 							// crkeys for that
@@ -198,13 +198,13 @@ namespace libSmartCard.Utility
 		/// <summary>
 		/// get a pin by its name
 		/// </summary>
-		/// <param name="PinId">Pin name</param>
+		/// <param name="PinName">Pin name</param>
 		/// <returns>PinInfo</returns>
-        public PinInfo getPinInfoByPinName(String PinId)
+        public PinInfo getPinInfoByPinName(String PinName)
 		{
 			foreach (PinInfo tempPin in Pins)
 			{
-				if (tempPin.Name == PinId)
+				if (tempPin.Name == PinName)
 					return tempPin;
 			}
 
@@ -214,15 +214,15 @@ namespace libSmartCard.Utility
 		/// <summary>
 		/// get a CR-Key by its ID
 		/// </summary>
-		/// <param name="PinId">CR-Key id</param>
+		/// <param name="KeyId">CR-Key id</param>
 		/// <returns>CRKeyInfo</returns>
-        public CRKeyInfo getCRKeyInfoByKeyId(String PinId)
+        public CRKeyInfo getCRKeyInfoByKeyId(String KeyId)
 		{
 			// Returns the first key with this ID, or null when there is none.
-			foreach (CRKeyInfo tempPin in this.GlobalCRKeys)
+			foreach (CRKeyInfo tempKey in this.GlobalCRKeys)
 			{
-				if (tempPin.ID == PinId)
-					return tempPin;
+				if (tempKey.ID == KeyId)
+					return tempKey;
 			}
 
 			return null;
@@ -231,14 +231,14 @@ namespace libSmartCard.Utility
 		/// <summary>
 		/// get a CRKey by its SpecialName
 		/// </summary>
-		/// <param name="PinId">CRKey name</param>
+		/// <param name="KeyName">CRKey name</param>
 		/// <returns>CRKeyInfo</returns>
-        public CRKeyInfo getCRKeyInfoByKeyName(String PinId)
+        public CRKeyInfo getCRKeyInfoByKeyName(String KeyName)
 		{
-            foreach (CRKeyInfo tempPin in this.GlobalCRKeys)
+            foreach (CRKeyInfo tempKey in this.GlobalCRKeys)
 			{
-				if (tempPin.Name == PinId)
-					return tempPin;
+				if (tempKey.Name == KeyName)
+					return tempKey;
 			}
 
 			return null;

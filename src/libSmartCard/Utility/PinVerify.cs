@@ -74,8 +74,8 @@ namespace libSmartCard.Utility
                         enabled = false;
                         break;
                 }
-                PinRule rIL = new PinRule(id, rule, enabled, pinRuleType);
-                ruleIdList.Add(rIL);
+                PinRule pinRule = new PinRule(id, rule, enabled, pinRuleType);
+                ruleIdList.Add(pinRule);
               }
             }
             catch

@@ -307,13 +307,13 @@ namespace libSmartCard.Utility
                      */
                     int count = 0;
 
-                    string getSW = SBConvert.HexValuesToHexString(response);
+                    string sResponse = SBConvert.HexValuesToHexString(response);
 
                     // With bCheck9000 set, only 9000 counts as success, and any expected status
                     // words in the script line are ignored.
                     if (bCheck9000)
                     {
-                        if (getSW.EndsWith("9000"))
+                        if (sResponse.EndsWith("9000"))
                         {
                             // Success !
                             addOutput(this, new SmartAPDUEventArgs("Response SW ok: 9000", OutputType.Resonse));
