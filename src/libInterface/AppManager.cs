@@ -65,19 +65,19 @@ namespace libInterface
             {
                 return false;
             }
-            if (myCard.getMajorVersion() < 3.0)
+            if (myCard.getMajorVersion() < 3)
             {
                 return false;
             }
 
-            if (!myCard.SelectApplicationbyAppID("D2760000030102").Success)
+            if (!myCard.SelectApplicationbyAppID(libSmartCard.AppIDs.NetKey).Success)
             {
                 return false;
             }
 
             // Selection succeeding means the external key application already exists, which counts
             // as failure rather than success.
-            if (myCard.SelectApplicationbyAppID("D2760001050002").Success)
+            if (myCard.SelectApplicationbyAppID(libSmartCard.AppIDs.External).Success)
             {
                 return false;
             }
@@ -88,14 +88,14 @@ namespace libInterface
                 return false;
             }
 
-            libSmartCard.Types.FCP_TCOS3 newMF = new libSmartCard.Types.FCP_TCOS3(libSmartCard.SBConvert.HexStringToByte("D2760001050002"), 0x4101, libSmartCard.Types.LifeCycleStatus.OperationalActivated, ExtKeyACL);
+            libSmartCard.Types.FCP_TCOS3 newDF = new libSmartCard.Types.FCP_TCOS3(libSmartCard.SBConvert.HexStringToByte(libSmartCard.AppIDs.External), 0x4101, libSmartCard.Types.LifeCycleStatus.OperationalActivated, ExtKeyACL);
 
-            if (!myCard.createFile(newMF).Success)
+            if (!myCard.createFile(newDF).Success)
             {
                 return false;
             }
             // The security environment and key files must be created inside the new application.
-            if (!myCard.SelectApplicationbyAppID("D2760001050002").Success)
+            if (!myCard.SelectApplicationbyAppID(libSmartCard.AppIDs.External).Success)
             {
                 return false;
             }
@@ -141,12 +141,12 @@ namespace libInterface
             {
                 return false;
             }
-            if (myCard.getMajorVersion() < 2.0)
+            if (myCard.getMajorVersion() < 2)
             {
                 return false;
             }
 
-            if (myCard.SelectApplicationbyAppID("D2760000030E01").Success)
+            if (myCard.SelectApplicationbyAppID(libSmartCard.AppIDs.PKCS11Data).Success)
             {
                 /* Allready there nothing to do */
                 return true;
@@ -158,14 +158,14 @@ namespace libInterface
             }
 
             // Uses the same access rules as the external key application.
-            libSmartCard.Types.FCP_TCOS3 newMF = new libSmartCard.Types.FCP_TCOS3(libSmartCard.SBConvert.HexStringToByte("D2760000030E01"), 0xDF44, libSmartCard.Types.LifeCycleStatus.OperationalActivated, ExtKeyACL);
+            libSmartCard.Types.FCP_TCOS3 newDF = new libSmartCard.Types.FCP_TCOS3(libSmartCard.SBConvert.HexStringToByte(libSmartCard.AppIDs.PKCS11Data), 0xDF44, libSmartCard.Types.LifeCycleStatus.OperationalActivated, ExtKeyACL);
 
-            if (!myCard.createFile(newMF).Success)
+            if (!myCard.createFile(newDF).Success)
             {
                 return false;
             }
 
-            if (!myCard.SelectApplicationbyAppID("D2760000030E01").Success)
+            if (!myCard.SelectApplicationbyAppID(libSmartCard.AppIDs.PKCS11Data).Success)
             {
                 return false;
             }

@@ -101,27 +101,26 @@ namespace libInterface
                 // Version attribute "0.1" is written on the root element.
                 XmlNode root = xmlDoc.CreateElement("CardManagerParameters");
 
-                XmlAttribute Version = xmlDoc.CreateAttribute("version");
-                Version.InnerText = "0.1";
-                root.Attributes.Append(Version);
+                XmlAttribute attribute = xmlDoc.CreateAttribute("version");
+                attribute.InnerText = "0.1";
+                root.Attributes.Append(attribute);
                 // The persistence flag is not written, so reading it back always defaults to true.
                 foreach (AppParam myParam in myParams)
                 {
                     XmlNode parameter = xmlDoc.CreateElement("Parameter");
-                    Version = xmlDoc.CreateAttribute(colPlugin);
-                    Version.InnerText = myParam.Plugin;
-                    parameter.Attributes.Append(Version);
-                    Version = xmlDoc.CreateAttribute(colName);
-                    Version.InnerText = myParam.Name;
-                    parameter.Attributes.Append(Version);
-                    Version = xmlDoc.CreateAttribute(colType);
-                    Version.InnerText = myParam.Type;
-                    parameter.Attributes.Append(Version);
+                    attribute = xmlDoc.CreateAttribute(colPlugin);
+                    attribute.InnerText = myParam.Plugin;
+                    parameter.Attributes.Append(attribute);
+                    attribute = xmlDoc.CreateAttribute(colName);
+                    attribute.InnerText = myParam.Name;
+                    parameter.Attributes.Append(attribute);
+                    attribute = xmlDoc.CreateAttribute(colType);
+                    attribute.InnerText = myParam.Type;
+                    parameter.Attributes.Append(attribute);
 
-                    Version = xmlDoc.CreateAttribute(colValue);
-                    Version.InnerText = myParam.Value;
-                    parameter.Attributes.Append(Version);
-                    parameter.Attributes.Append(Version);
+                    attribute = xmlDoc.CreateAttribute(colValue);
+                    attribute.InnerText = myParam.Value;
+                    parameter.Attributes.Append(attribute);
 
                     root.AppendChild(parameter);
                 }

@@ -708,8 +708,8 @@ namespace libInterface
 					// next to a foreign key.
 					if (emptyOrInvalid(k.CertificateFile, k.CertificateRecord, myCard))
 					{
-						byte[] ba = KeyManager.getPublicKeyData(myCard, k, false);
-						if (ba != null && CertHelper.ContainsByteArray(ec.bPublicKey, ba))
+						byte[] bCardPublicKey = KeyManager.getPublicKeyData(myCard, k, false);
+						if (bCardPublicKey != null && CertHelper.ContainsByteArray(ec.bPublicKey, bCardPublicKey))
 							return k;
 					}
 				}
@@ -742,11 +742,11 @@ namespace libInterface
 
 					if (emptyOrInvalid(k.CertificateFile, k.CertificateRecord, myCard))
 					{
-						byte[] ba = KeyManager.getPublicKeyData(myCard, k, false);
-						if (ba != null)
+						byte[] bCardPublicKey = KeyManager.getPublicKeyData(myCard, k, false);
+						if (bCardPublicKey != null)
 						{
-							byte[] bb = Cert.PublicKey.EncodedKeyValue.RawData;
-							if (CertHelper.ContainsByteArray(bb, ba))
+							byte[] bCertPublicKey = Cert.PublicKey.EncodedKeyValue.RawData;
+							if (CertHelper.ContainsByteArray(bCertPublicKey, bCardPublicKey))
 								return k;
 						}
 					}

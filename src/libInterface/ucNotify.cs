@@ -117,13 +117,13 @@ namespace libInterface
         /// </summary>
         public void Queue(string header, string[] message, NotifyImages image, int duration)
         {
-            NotifyItem i = new NotifyItem();
-            i.Duration = duration;
-            i.Header = header;
-            i.Message = message;
-            i.Image = image;
-            i.Id = Guid.NewGuid();
-            myQueue.Add(i);
+            NotifyItem item = new NotifyItem();
+            item.Duration = duration;
+            item.Header = header;
+            item.Message = message;
+            item.Image = image;
+            item.Id = Guid.NewGuid();
+            myQueue.Add(item);
         }
     }
 
