@@ -84,8 +84,8 @@ namespace HBASMC
             }
         }
 
-        private string FBZString { get { return myLanguage.getOrNot($"fbz"); } }
-        public string UseCountString { get { return myLanguage.getOrNot($"usecount"); } }
+        private string FBZString { get { return myLanguage.getOrNot("fbz"); } }
+        public string UseCountString { get { return myLanguage.getOrNot("usecount"); } }
 
         public string NullPINString { get { return myLanguage.getOrNot("nullpin"); } }
 
@@ -118,18 +118,18 @@ namespace HBASMC
             // The "%%%" placeholder in each language text is replaced by the PIN name that
             // getPinName returns for the given identifier. The boolean argument is false for the
             // PIN name and true for the PUK name.
-            bPinChange.Text = myLanguage.getOrNot("pin_change").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false));
-            bPinReset.Text = myLanguage.getOrNot("pin_unlock").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false));
-            bEnterPin.Text = myLanguage.getOrNot("pin_enter").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false));
-            bPinFBZReset.Text = myLanguage.getOrNot("pin_fbzreset").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false));
-            bPinChange2.Text = myLanguage.getOrNot("pin_change").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false));
-            bPinReset2.Text = myLanguage.getOrNot("pin_unlock").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false));
-            metroTabControlPins.TabPages[0].Text = myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false);
+            bPinChange.Text = myLanguage.getOrNot("pin_change").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false));
+            bPinReset.Text = myLanguage.getOrNot("pin_unlock").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false));
+            bEnterPin.Text = myLanguage.getOrNot("pin_enter").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false));
+            bPinFBZReset.Text = myLanguage.getOrNot("pin_fbzreset").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false));
+            bPinChange2.Text = myLanguage.getOrNot("pin_change").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false));
+            bPinReset2.Text = myLanguage.getOrNot("pin_unlock").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false));
+            metroTabControlPins.TabPages[0].Text = myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false);
             // The second tab may have been removed in the constructor, so its caption is set only
             // when it still exists.
             if (metroTabControlPins.TabPages.Count > 1)
             {
-                metroTabControlPins.TabPages[1].Text = myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false);
+                metroTabControlPins.TabPages[1].Text = myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false);
             }
             
             // Card info is refreshed before the PIN state. setPin reads myCardInfo.CardNumber,
@@ -264,8 +264,8 @@ namespace HBASMC
                 // button is relabelled for activation and the PUK line is hidden.
                 if (SD_PinStatus.NullPin)
                 {
-                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false) + ": " + NullPINString, pinstate.Locked);
-                    bChange.Text = myLanguage.getOrNot("pin_transport").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false));
+                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false) + ": " + NullPINString, pinstate.Locked);
+                    bChange.Text = myLanguage.getOrNot("pin_transport").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false));
                     myPukInfo.Visible = false;
                 }
                 else
@@ -274,13 +274,13 @@ namespace HBASMC
                     if (SD_PukStatus.Found)
                     {
                         // The PUK counter is shown out of 10 and the PIN counter out of 3.
-                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", stateOf(SD_PukStatus.RetryCount));
+                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", stateOf(SD_PukStatus.RetryCount));
                         myPukInfo.Visible = true;
                     } else
                     {
                         myPukInfo.Visible = false;
-                    };
-                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", stateOf(SD_PinStatus.RetryCount));
+                    }
+                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", stateOf(SD_PinStatus.RetryCount));
                 }
                       
             }
@@ -291,8 +291,8 @@ namespace HBASMC
                 bFBZReset = null;
                 if (SD_PinStatus.NullPin)
                 {
-                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false) + ": " + NullPINString, pinstate.Locked);
-                    bChange.Text = myLanguage.getOrNot("pin_transport").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false));
+                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false) + ": " + NullPINString, pinstate.Locked);
+                    bChange.Text = myLanguage.getOrNot("pin_transport").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false));
                     myPukInfo.Visible = false;
                 }
                 else
@@ -301,14 +301,14 @@ namespace HBASMC
                     if (SD_PukStatus.Found)
                     {
                         myPukInfo.Visible = true;
-                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", stateOf(SD_PukStatus.RetryCount));
+                        setPukInfo(myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, true) + ": " + UseCountString + " " + SD_PukStatus.RetryCount + "/10", stateOf(SD_PukStatus.RetryCount));
                     }
                     else
                     {
                         myPukInfo.Visible = false;
                     }
 
-                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", stateOf(SD_PinStatus.RetryCount));
+                    setPinInfo(myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false) + ": " + FBZString + " " + SD_PinStatus.RetryCount + "/3", stateOf(SD_PinStatus.RetryCount));
                 }
                 
             }
@@ -320,7 +320,7 @@ namespace HBASMC
             {
                 // When the PIN is not on the card, every action for it is hidden. The status text
                 // reuses the unlock caption with the selected PIN's name.
-                setPinInfo(myLanguage.getOrNot("pin_unlock").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, myPinID == 129 ? "D27600006601" : "D27600014601", false)), pinstate.Locked);
+                setPinInfo(myLanguage.getOrNot("pin_unlock").Replace("%%%", myHBACard.getPinName(myCardInfo.CardNumber, myPinID == 129 ? AppIDs.SigG : AppIDs.HBA, false)), pinstate.Locked);
                 bReset.Enabled = false;
                 bReset.Visible = false;
 
@@ -454,10 +454,10 @@ namespace HBASMC
                 {
                     // The transport variant passes "transport" as an extra argument. The numbers 6
                     // and 8 are passed the same way as in every other dialog call in this control.
-                    ret = libSmartCard.UI.UIFunctions.doPinChange(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false), myCard, 6, 8, false, "transport", null,true, out rv);
+                    ret = libSmartCard.UI.UIFunctions.doPinChange(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false), myCard, 6, 8, false, "transport", null,true, out rv);
                 } else
                 {
-                    ret = libSmartCard.UI.UIFunctions.doPinChange(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false), myCard, 6, 8, false, "transport", null, true, out rv);
+                    ret = libSmartCard.UI.UIFunctions.doPinChange(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false), myCard, 6, 8, false, "transport", null, true, out rv);
                 }
                 // A cancelled dialog produces no message. Return values outside the listed cases
                 // give a failure message with an empty reason.
@@ -495,10 +495,10 @@ namespace HBASMC
             {
                 if (myPinID == 129)
                 {
-                    ret = libSmartCard.UI.UIFunctions.doPinChange(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false), myCard, 6, 8, false, null, true, out rv);
+                    ret = libSmartCard.UI.UIFunctions.doPinChange(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false), myCard, 6, 8, false, null, true, out rv);
                 } else
                 {
-                    ret = libSmartCard.UI.UIFunctions.doPinChange(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false), myCard, 6, 8, false, null, true, out rv);
+                    ret = libSmartCard.UI.UIFunctions.doPinChange(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false), myCard, 6, 8, false, null, true, out rv);
                 }
                 if (ret == libSmartCard.UI.UIFunctions.LoginReturn.LoggedIn)
                     MessageBox.Show("Änderung der Pin wurde durchgeführt.",
@@ -544,18 +544,18 @@ namespace HBASMC
         {
             // Cancelled is the starting value, so an ID other than 1 or 129 makes no card call and
             // shows no message.
-            libSmartCard.UI.UIFunctions.LoginReturn ret = libSmartCard.UI.UIFunctions.LoginReturn.Cancelled; ;
+            libSmartCard.UI.UIFunctions.LoginReturn ret = libSmartCard.UI.UIFunctions.LoginReturn.Cancelled;
             bool useFBZ = ((Button)sender).Tag != null && (((Button)sender).Tag.ToString() == "FBZ");
             PinRuleReturnValue rv;
 
             if(myPinID==1)
             {
                 ret = libSmartCard.UI.UIFunctions.doPinResetHBA(
-                    myPinID, myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false), myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", true), myCard, 6, 8, 6, 8,false,null, true, out rv,useFBZ);
+                    myPinID, myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false), myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, true), myCard, 6, 8, 6, 8,false,null, true, out rv,useFBZ);
             }
             else if (myPinID==129) {
                 ret = libSmartCard.UI.UIFunctions.doPinResetHBA(
-                    myPinID, myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false), myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", true), myCard, 6, 8, 6, 8, false, null, true, out rv, useFBZ);
+                    myPinID, myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false), myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, true), myCard, 6, 8, 6, 8, false, null, true, out rv, useFBZ);
             }
             if (ret == libSmartCard.UI.UIFunctions.LoginReturn.LoggedIn)
                 MessageBox.Show("Freischalten der Pin wurde durchgeführt.",
@@ -619,10 +619,10 @@ namespace HBASMC
             libSmartCard.UI.UIFunctions.LoginReturn ret = libSmartCard.UI.UIFunctions.LoginReturn.Cancelled;
             PinRuleReturnValue rv;
             if (myPinID==1)
-            { ret = libSmartCard.UI.UIFunctions.doPinLogin(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, "D27600014601", false), myCard, 6, 8,null, true, out rv); }
+            { ret = libSmartCard.UI.UIFunctions.doPinLogin(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.HBA, false), myCard, 6, 8,null, true, out rv); }
             else if(myPinID==129)
             {
-                ret = libSmartCard.UI.UIFunctions.doPinLogin(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, "D27600006601", false), myCard, 6, 8, null, true, out rv);
+                ret = libSmartCard.UI.UIFunctions.doPinLogin(this.myPinID, myHBACard.getPinName(myCardInfo.CardNumber, AppIDs.SigG, false), myCard, 6, 8, null, true, out rv);
             }
             if (ret == libSmartCard.UI.UIFunctions.LoginReturn.LoggedIn)
                 MessageBox.Show("Login mit Pin wurde durchgeführt.",
